@@ -27,6 +27,9 @@ fi
 # Mono's CommonApplicationData is /usr/share.
 config_dir="/usr/share/IxreNix/HIPAA RealTime Server Admin/Configuration"
 mkdir -p "$config_dir" "/usr/share/IxreNix/HIPAA RealTime Server Admin/Logs"
-if [ -f 005_ZalmeTorCoreServerHosts/RTConfig.xml ] && [ ! -s "$config_dir/RTConfig.xml" ]; then
+# A copy already there is kept (it holds the licence state) unless the shipped file is newer.
+if [ ! -s "$config_dir/RTConfig.xml" ] || [ 005_ZalmeTorCoreServerHosts/RTConfig.xml -nt "$config_dir/RTConfig.xml" ]; then
   cp 005_ZalmeTorCoreServerHosts/RTConfig.xml "$config_dir/RTConfig.xml"
 fi
+# The inbox, processed and outbox folders that the shipped RTConfig.xml names.
+mkdir -p /var/lib/IxreNix/RealTime/Inbox /var/lib/IxreNix/RealTime/Processed /var/lib/IxreNix/RealTime/Outbox

@@ -7,7 +7,7 @@ namespace HIPAABase
     /// </summary>
     public delegate void TimeReachedEventHandler(DateTime time);
 
-    interface IMidnightTimer
+    public interface IMidnightTimer
     {
         /// <summary>
         /// Raised at each midnight the timer reaches; the license code re-validates on the server

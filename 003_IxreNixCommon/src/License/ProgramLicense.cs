@@ -5,6 +5,8 @@ using System.Drawing;
 using System.Management;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using HIPAABase;
+using HIPAABase.License;
 using IxreNix.Common.Utils;
 using IxreNix.Logger.Interfaces;
 using Microsoft.Win32;

@@ -1,0 +1,7 @@
+namespace IxreNix.Common.Regitries.Interfaces {
+	/// <summary>
+	/// Marks a collection of registry settings.
+	/// </summary>
+	public interface IRegistryCollection {
+	}
+}
