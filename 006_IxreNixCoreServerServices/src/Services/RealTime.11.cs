@@ -1,7 +1,6 @@
 using IxreNix.Common.Models;
 using IxreNix.CoreServerServices.Interfaces;
 using IxreNix.DAL.ADONET.Utils;
-using IxreNix.DAL.SQL.Models;
 using IxreNix.Logger;
 using IxreNix.Logger.ConsoleLog;
 using System;

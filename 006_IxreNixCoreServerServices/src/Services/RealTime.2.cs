@@ -1,4 +1,3 @@
-using IxreNix.BLL.Lib;
 using IxreNix.BLL.Logger;
 using IxreNix.CoreServerServices.Models;
 using IxreNix.CoreServerServices.Models.Envelope;
@@ -14,7 +13,6 @@ using System.Xml.Linq;
 using System.Linq;
 using IxreNix.Common.Models;
 using IxreNix.CoreServerServices.Interfaces;
-using IxreNix.CoreServerServices.TRRSocket;
 using IxreNix.Common.Utils;
 
 namespace IxreNix.CoreServerServices.Services

@@ -1,6 +1,5 @@
 using IxreNix.BLL;
 using IxreNix.BLL.Logger;
-using IxreNix.CoreServerServices.Exceptions;
 using IxreNix.CoreServerServices.Interfaces;
 using IxreNix.CoreServerServices.Models;
 using IxreNix.CoreServerServices.Models.Envelope;
@@ -149,7 +148,7 @@ namespace IxreNix.CoreServerServices.Services
                     if (payloadMessage == "See payload below...")
                     {
                         _rtLogger.SaveToRealTimeLog(AckResponse.PayloadID, "S",
-                        ConsoleTextBox.WarningBox(Encoding.UTF8.GetString(AckResponse.Payload ?? new byte[0]), debugMode: Common.Models.RTConfig.Instance.DebugMode, title: "Warning", largestWindowWidth: largestWindowWidth));
+                        ConsoleTextBox.WarningBox(Encoding.UTF8.GetString(AckResponse.Payload ?? new byte[0]), debugMode: Common.Models.RTConfig.Instance.DebugMode, statusString: "Warning", borderLineLength: largestWindowWidth));
                     }
                 }
                 // Reached for every payload type; for unsupported types AckResponse has all its

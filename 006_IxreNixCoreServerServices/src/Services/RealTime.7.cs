@@ -479,5 +479,13 @@ namespace IxreNix.CoreServerServices.Services
             }
         }
 
+        /// <summary>
+        /// The BatchResultsAckSubmitTransaction action carries the same messages as
+        /// GenericBatchReceiptConfirmation, which serves it.
+        /// </summary>
+        public BatchResultsAckSubmitTransactionResponse BatchResultsAckSubmit(BatchResultsAckSubmitTransactionRequest message)
+        {
+            return GenericBatchReceiptConfirmation(message);
+        }
     }
 }

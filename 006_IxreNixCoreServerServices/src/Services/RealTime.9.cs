@@ -1,6 +1,5 @@
 using IxreNix.BLL;
 using IxreNix.BLL.Logger;
-using IxreNix.CoreServerServices.Classes;
 using IxreNix.CoreServerServices.Interfaces;
 using IxreNix.Logger.ConsoleLog;
 using System;
@@ -8,14 +7,16 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
-using Models = IxreNix.Common.Models;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using NLog;
-using IxreNix.Common.Constants;
 
 namespace IxreNix.CoreServerServices.Services
 {
+    // Inside the namespace, so Models names IxreNix.Common.Models rather than this project's
+    // IxreNix.CoreServerServices.Models.
+    using Models = IxreNix.Common.Models;
+
     public partial class RealTime : ISOAP, IMTOM, IMIME
     {
         /// <summary>
@@ -64,7 +65,7 @@ namespace IxreNix.CoreServerServices.Services
             args = "soap" + "," + filePath + "," + payloadID + "," + type + "," + string.Format("DebugMode:{0}", Models.RTConfig.Instance.DebugMode);
 
             ps.Arguments = args;
-            _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.InformationBox($"Call arguments: {args}", false, "Information", responseSize: Models.RTConfig.Instance.DebugMode));
+            _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.InformationBox($"Call arguments: {args}", false, "Information", debugMode: Models.RTConfig.Instance.DebugMode));
 
             try 
             { 
@@ -78,7 +79,7 @@ namespace IxreNix.CoreServerServices.Services
                 // Records CPU and free memory with the error, to help tell whether start failures
                 // come from load on the host.
                 _logger.Info("CurrentCpuUsage: " + getCurrentCpuUsage() + ", AvailableRAM: " + getAvailableRAM());
-                _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.InformationBox($"Error Start Process: {ex.Message}", false, "Information", responseSize: Models.RTConfig.Instance.DebugMode));
+                _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.InformationBox($"Error Start Process: {ex.Message}", false, "Information", debugMode: Models.RTConfig.Instance.DebugMode));
             }
         }
 
@@ -104,7 +105,7 @@ namespace IxreNix.CoreServerServices.Services
                     { 
                         errorCode = "Success";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to Eligibility Responder", false, "Success", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to Eligibility Responder", false, "Success", debugMode: Models.RTConfig.Instance.DebugMode));
                         // The transaction log key is the trading partner ID, a star, and the file
                         // name without its folder. Splitting on both slash types handles either
                         // path style, e.g. "C:\in\a.x12" gives "TP1*a.x12".
@@ -121,7 +122,7 @@ namespace IxreNix.CoreServerServices.Services
                             errorMessage = "The message could not be processed for reasons attributable to the Receiver.";
                             SaveToTransLog(_TradingPartnerID + "*" + filePath.Split('\\', '/').Last(), payloadID, _TradingPartnerID, "", "", null, null, "", "", null, null, null, null, null, null, returnCode, errorCode, errorMessage);
                         }
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("Eligibility Responder returned error", false, "Error", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("Eligibility Responder returned error", false, "Error", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     // The response type is set whether the call succeeded or failed, so the caller
                     // can always build a response of the matching kind.
@@ -135,7 +136,7 @@ namespace IxreNix.CoreServerServices.Services
                     {
                         errorCode = "Success";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim Status Responder", false, "Success", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim Status Responder", false, "Success", debugMode: Models.RTConfig.Instance.DebugMode));
                         SaveToTransLog(_TradingPartnerID + "*" + filePath.Split('\\', '/').Last(), payloadID, _TradingPartnerID, "", "", null, null, "", "", null, null, null, null, null, null, returnCode, errorCode, null);
                     }
                     else
@@ -146,7 +147,7 @@ namespace IxreNix.CoreServerServices.Services
                             errorMessage = "The message could not be processed for reasons attributable to the Receiver.";
                             SaveToTransLog(_TradingPartnerID + "*" + filePath.Split('\\', '/').Last(), payloadID, _TradingPartnerID, "", "", null, null, "", "", null, null, null, null, null, null, returnCode, errorCode, errorMessage);
                         }
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Status Responder returned error", false, "Error", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Status Responder returned error", false, "Error", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     responseType = "X12_277_Response_005010X212";
                     break;
@@ -159,13 +160,13 @@ namespace IxreNix.CoreServerServices.Services
                     {
                         errorCode = "Success";
                         errorMessage = "Successful call to HIPAA Authorizer";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Authorizer", false, "Success", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Authorizer", false, "Success", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     else
                     {
                         errorCode = "PayloadError";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Authorizer returned Error", false, "Error", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Authorizer returned Error", false, "Error", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     responseType = "X12_278_Response_005010X217E1_2";
                     break;
@@ -177,13 +178,13 @@ namespace IxreNix.CoreServerServices.Services
                     {
                         errorCode = "Success";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Authorizer", false, "Success", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Authorizer", false, "Success", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     else
                     {
                         errorCode = "PayloadError";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Authorizer returned error", false, "Error", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Authorizer returned error", false, "Error", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     responseType = "X12_278_Response_005010X215";
                     break;
@@ -193,13 +194,13 @@ namespace IxreNix.CoreServerServices.Services
                     {
                         errorCode = "Success";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Sucessful call to HIPAA Authorizer", false, "Success", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Sucessful call to HIPAA Authorizer", false, "Success", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     else
                     {
                         errorCode = "PayloadError";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Authorizer returned error", false, "Error", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Authorizer returned error", false, "Error", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     responseType = "X12_278_Response_005010X216E2";
                     break;
@@ -211,13 +212,13 @@ namespace IxreNix.CoreServerServices.Services
                     {
                         errorCode = "Success";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim Master", false, "Success", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim Master", false, "Success", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     else
                     {
                         errorCode = "PayloadError";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Master returned error", false, "Error", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Master returned error", false, "Error", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     responseType = "X12_837_Response_005010X221A1";
                     break;
@@ -227,13 +228,13 @@ namespace IxreNix.CoreServerServices.Services
                     {
                         errorCode = "Success";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim Master", false, "Success", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim Master", false, "Success", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     else
                     {
                         errorCode = "PayloadError";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Master returned error", false, "Error", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Master returned error", false, "Error", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     responseType = "X12_837_Response_005010X221A1";
                     break;
@@ -243,13 +244,13 @@ namespace IxreNix.CoreServerServices.Services
                     {
                         errorCode = "Success";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim Master", false, "Success", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim Master", false, "Success", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     else
                     {
                         errorCode = "PayloadError";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Master returned error", false, "Error", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Master returned error", false, "Error", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     responseType = "X12_837_Response_005010X221A1";
                     break;
@@ -262,13 +263,13 @@ namespace IxreNix.CoreServerServices.Services
                     {
                         errorCode = "Success";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim PaymentMaster", false, "Success", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.SuccessBox("Successful call to HIPAA Claim PaymentMaster", false, "Success", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     else
                     {
                         errorCode = "PayloadError";
                         errorMessage = "";
-                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Payment Master returned error", false, "Error", responseSize: Models.RTConfig.Instance.DebugMode));
+                        _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("HIPAA Claim Payment Master returned error", false, "Error", debugMode: Models.RTConfig.Instance.DebugMode));
                     }
                     responseType = "X12_837_Response_005010X221A1";
                     break;

@@ -13,12 +13,12 @@ namespace IxreNix.CoreServerServices.Validators
 {
     public class ClientCertificateCustomValidator : X509CertificateValidator
     {
-        private static Logger _logger = LogManager.GetCurrentClassLogger();
+        private static NLog.Logger _logger = LogManager.GetCurrentClassLogger();
         public override void Validate(System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
         {
             var dbSettings = new DatabaseSettings(RTConfig.Instance.DatabaseType, RTConfig.Instance.ServerIP, RTConfig.Instance.DSN, RTConfig.Instance.User, RTConfig.Instance.Password, RTConfig.Instance.Direct, RTConfig.Instance.PortOracle);
             RealTimeLogger rTLog = new RealTimeLogger(dbSettings);
-            ConsoleBox.HorizontalRuler(RTConfig.Instance.DebugMode,HorizontalRulerStyle.Heavy, ConsoleColor.Green );
+            ConsoleBox.HorizontalRuler(RTConfig.Instance.DebugMode,HorizontalRulerStyle.BoldLine, ConsoleColor.Green );
             rTLog.SaveToRealTimeLog("NoPayloadId", "CV", ConsoleBox.List("Validating incoming message.", 
                 new List<BoxDefinition>
                 {

@@ -1,0 +1,28 @@
+using IxreNix.CoreServerServices.Models.Envelope;
+using System.ServiceModel;
+using System.Xml.Serialization;
+
+namespace IxreNix.CoreServerServices.Models
+{
+    /// <summary>
+    /// SOAP body of a batch results acknowledgement submission: one CORE ack submission envelope.
+    /// </summary>
+    [MessageContract(IsWrapped = false)]
+    public class BatchResultsAckSubmitTransactionRequest
+    {
+        // XmlElement repeats the namespace for XmlSerializer formatters that read only the
+        // member's XML attributes.
+        [MessageBodyMember(Namespace = "http://www.caqh.org/SOAP/WSDL/CORERule2.2.0.xsd", Order = 0)]
+        [XmlElement(Namespace = "http://www.caqh.org/SOAP/WSDL/CORERule2.2.0.xsd")]
+        public COREEnvelopeBatchResultsAckSubmission COREEnvelopeBatchResultsAckSubmission;
+
+        public BatchResultsAckSubmitTransactionRequest()
+        {
+        }
+
+        public BatchResultsAckSubmitTransactionRequest(COREEnvelopeBatchResultsAckSubmission COREEnvelopeBatchResultsAckSubmission)
+        {
+            this.COREEnvelopeBatchResultsAckSubmission = COREEnvelopeBatchResultsAckSubmission;
+        }
+    }
+}

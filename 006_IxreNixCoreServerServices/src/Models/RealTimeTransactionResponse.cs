@@ -1,0 +1,28 @@
+using IxreNix.CoreServerServices.Models.Envelope;
+using System.ServiceModel;
+using System.Xml.Serialization;
+
+namespace IxreNix.CoreServerServices.Models
+{
+    /// <summary>
+    /// SOAP body of a RealTimeTransaction reply: one CORE real-time response envelope.
+    /// </summary>
+    [MessageContract(IsWrapped = false)]
+    public class RealTimeTransactionResponse
+    {
+        // XmlElement repeats the namespace for XmlSerializer formatters that read only the
+        // member's XML attributes.
+        [MessageBodyMember(Namespace = "http://www.caqh.org/SOAP/WSDL/CORERule2.2.0.xsd", Order = 0)]
+        [XmlElement(Namespace = "http://www.caqh.org/SOAP/WSDL/CORERule2.2.0.xsd")]
+        public COREEnvelopeRealTimeResponse COREEnvelopeRealTimeResponse;
+
+        public RealTimeTransactionResponse()
+        {
+        }
+
+        public RealTimeTransactionResponse(COREEnvelopeRealTimeResponse COREEnvelopeRealTimeResponse)
+        {
+            this.COREEnvelopeRealTimeResponse = COREEnvelopeRealTimeResponse;
+        }
+    }
+}
