@@ -16,6 +16,8 @@ using System.ServiceModel.Security;
 using System.Windows.Forms;
 using System.Xml;
 using IxreNix.BLL.Logger;
+using IxreNix.CoreServerAdmin.Models;
+using ProgramFeatures = HIPAABase.License.ProgramFeatures;
 
 namespace ZalmeTor.CoreServerHosts
 {

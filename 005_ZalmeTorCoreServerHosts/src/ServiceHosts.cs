@@ -9,6 +9,8 @@ using System.Windows.Forms;
 using IxreNix.Common.Models;
 using System.ServiceProcess;
 using System.Timers;
+using IxreNix.CoreServerAdmin.Models;
+using ProgramFeatures = HIPAABase.License.ProgramFeatures;
 
 namespace ZalmeTor.CoreServerHosts
 {

@@ -37,7 +37,7 @@ namespace IxreNix.DAL.ADONET.Utils
             else if (settings.ServerType.Contains("MySQL"))
             {
                 _factory = MySqlConnectorFactory.Instance;
-                _connectionString = new MySqlConnectionStringBuilder { Server = settings.ServerIP, Database = settings.DSN, UserID = settings.User, Password = settings.Password }.ConnectionString;
+                _connectionString = new MySqlConnectionStringBuilder { Server = settings.ServerIP, Database = settings.DSN, UserID = settings.User, Password = settings.Password, NoBackslashEscapes = true }.ConnectionString;
             }
             else
             {
@@ -148,6 +148,15 @@ namespace IxreNix.DAL.ADONET.Utils
                 _connection = _factory.CreateConnection();
                 _connection.ConnectionString = _connectionString;
                 _connection.Open();
+                if (_connection is MySqlConnection)
+                {
+                    // The product's SQL quotes literals as SQL Server does: a backslash is no escape.
+                    using (var command = _connection.CreateCommand())
+                    {
+                        command.CommandText = "SET SESSION sql_mode = CONCAT(@@sql_mode, ',NO_BACKSLASH_ESCAPES')";
+                        command.ExecuteNonQuery();
+                    }
+                }
             }
         }
 

@@ -7,7 +7,7 @@ using IxreNix.Common.Models;
 using IxreNix.Common.Utils;
 using IxreNix.DAL.ADONET.Utils;
 using IxreNix.BLL.Logger.Models;
-using IxreNix.Logger;
+using ConsoleLog = IxreNix.Logger.ConsoleLog;
 using Newtonsoft.Json;
 using BoxDefinition = IxreNix.Logger.ConsoleLog.BoxDefinition;
 using BoxItem = IxreNix.Logger.ConsoleLog.BoxItem;
@@ -34,6 +34,11 @@ namespace IxreNix.BLL.Logger
         {
             return WebUtility.HtmlEncode(value?.ToString());
         }
+
+        /// <summary>
+        /// MySQL/MariaDB: rows are limited with LIMIT, not TOP.
+        /// </summary>
+        private bool IsMySql => DBSettings.ServerType.Contains("MySQL");
 
         public DataTable GetTransLogDataTable(
             string payloadId,
@@ -120,12 +125,12 @@ namespace IxreNix.BLL.Logger
             {
                 if (first)
                 {
-                    query += " WHERE PROCESS_DATE >= '" + startProcessDate.Value.ToShortDateString() + "'";
+                    query += " WHERE PROCESS_DATE >= '" + startProcessDate.Value.ToString("yyyy-MM-dd") + "'";
                     first = false;
                 }
                 else
                 {
-                    query += " AND  PROCESS_DATE >= '" + startProcessDate.Value.ToShortDateString() + "'";
+                    query += " AND  PROCESS_DATE >= '" + startProcessDate.Value.ToString("yyyy-MM-dd") + "'";
                 }
             }
 
@@ -133,11 +138,11 @@ namespace IxreNix.BLL.Logger
             {
                 if (first)
                 {
-                    query += " WHERE PROCESS_DATE <= '" + endProcessDate.Value.ToShortDateString() + "'";
+                    query += " WHERE PROCESS_DATE <= '" + endProcessDate.Value.ToString("yyyy-MM-dd") + "'";
                 }
                 else
                 {
-                    query += " AND PROCESS_DATE <= '" + endProcessDate.Value.ToShortDateString() + "'";
+                    query += " AND PROCESS_DATE <= '" + endProcessDate.Value.ToString("yyyy-MM-dd") + "'";
                 }
             }
 
@@ -214,12 +219,12 @@ namespace IxreNix.BLL.Logger
             {
                 if (first)
                 {
-                    query += " WHERE SENT_DATE >= '" + startProcessDate.Value.ToShortDateString() + "'";
+                    query += " WHERE SENT_DATE >= '" + startProcessDate.Value.ToString("yyyy-MM-dd") + "'";
                     first = false;
                 }
                 else
                 {
-                    query += " AND  SENT_DATE >= '" + startProcessDate.Value.ToShortDateString() + "'";
+                    query += " AND  SENT_DATE >= '" + startProcessDate.Value.ToString("yyyy-MM-dd") + "'";
                 }
             }
 
@@ -227,12 +232,12 @@ namespace IxreNix.BLL.Logger
             {
                 if (first)
                 {
-                    query += " WHERE SENT_DATE <= '" + endProcessDate.Value.ToShortDateString() + "'";
+                    query += " WHERE SENT_DATE <= '" + endProcessDate.Value.ToString("yyyy-MM-dd") + "'";
                     first = false;
                 }
                 else
                 {
-                    query += " AND SENT_DATE <= '" + endProcessDate.Value.ToShortDateString() + "'";
+                    query += " AND SENT_DATE <= '" + endProcessDate.Value.ToString("yyyy-MM-dd") + "'";
                 }
             }
 
@@ -282,7 +287,7 @@ namespace IxreNix.BLL.Logger
             string html = "<div><label style='font-family: Arial, Helvetica, sans-serif'>  PayloadID: " + HtmlEncode(payloadId) + "</label></div><table><tr><th>ID</th><th>Content</th><th>Written At</th><th>Written On</th></tr>";
             var manager = new DBManager(DBSettings);
 
-            var query = (payloadId.ToLower() == "all")
+            var query = (payloadId.ToLower() == "all" && !IsMySql)
                 ? "SELECT TOP(200) * FROM RealTime_Log "
                 : "SELECT * FROM RealTime_Log ";
 
@@ -292,6 +297,10 @@ namespace IxreNix.BLL.Logger
             }
 
             query += "order by WrittenOn asc, Id desc";
+            if (payloadId.ToLower() == "all" && IsMySql)
+            {
+                query += " LIMIT 200";
+            }
 
             var rdr = manager.GetDataReader(query, CommandType.Text, null, out IDbConnection connection);
             using (connection)
@@ -322,7 +331,7 @@ namespace IxreNix.BLL.Logger
             string html = "<div><label style='font-family: Arial, Helvetica, sans-serif'> PayloadID: " + HtmlEncode(payloadId) + "</label></div><table><tr><th>ID</th><th>ErrorMessage</th></tr>";
             var manager = new DBManager(DBSettings);
 
-            var query = (payloadId.ToLower() == "all")
+            var query = (payloadId.ToLower() == "all" && !IsMySql)
                 ? "SELECT TOP(200) * FROM TRANS_LOG_ERRORS "
                 : "SELECT * FROM TRANS_LOG_ERRORS ";
 
@@ -332,6 +341,10 @@ namespace IxreNix.BLL.Logger
             }
 
             query += "order by ID desc";
+            if (payloadId.ToLower() == "all" && IsMySql)
+            {
+                query += " LIMIT 200";
+            }
 
             var rdr = manager.GetDataReader(query, CommandType.Text, null, out IDbConnection connection);
             using (connection)

@@ -1,3 +1,4 @@
+using DynamicArrayNamespace;
 using IxreNix.BLL.Models.TradingPartner;
 using IxreNix.Common.Utils;
 using IxreNix.DAL.ADONET.Utils;
@@ -29,6 +30,25 @@ namespace IxreNix.BLL.Services
         {
             _dbSettings = dbSettings;
             _dbManager = new DBManager(_dbSettings);
+        }
+
+        public string LastError { get; private set; }
+
+        public bool AnyErrors { get; set; }
+
+        /// <summary>
+        /// Logs a failure and reports it through AnyErrors and LastError.
+        /// </summary>
+        private void ReportError(System.Exception ex)
+        {
+            _logger.Error(ex);
+            AnyErrors = true;
+            LastError = ex.Message;
+        }
+
+        public void CloseConnection()
+        {
+            _dbManager.CloseConnection();
         }
 
         /// <summary>
@@ -72,7 +92,7 @@ namespace IxreNix.BLL.Services
             }
             catch (System.Exception ex)
             {
-                _logger.Error(ex);
+                ReportError(ex);
                 // bResult is still true here, so a failed lookup reports the user as existing.
                 return bResult;
             }
@@ -96,7 +116,7 @@ namespace IxreNix.BLL.Services
             }
             catch (System.Exception ex)
             {
-                _logger.Error(ex);
+                ReportError(ex);
                 return null;
             }
         }
@@ -113,7 +133,7 @@ namespace IxreNix.BLL.Services
             }
             catch (System.Exception ex)
             {
-                _logger.Error(ex);
+                ReportError(ex);
                 return null;
             }
         }
@@ -135,7 +155,7 @@ namespace IxreNix.BLL.Services
             }
             catch (System.Exception ex)
             {
-                _logger.Error(ex);
+                ReportError(ex);
                 return null;
             }
         }
@@ -159,7 +179,47 @@ namespace IxreNix.BLL.Services
             }
             catch (System.Exception ex)
             {
-                _logger.Error(ex);
+                ReportError(ex);
+                return false;
+            }
+            return true;
+        }
+
+        public bool DeleteTradingPartner(string TradingPartner)
+        {
+            try
+            {
+                string query = @"DELETE FROM TradingPartner WHERE TradingPartnerID = @TradingPartnerID";
+                _dbManager.Update(query, CommandType.Text, new[] { _dbManager.CreateParameter("TradingPartnerID", TradingPartner ?? "", DbType.String) });
+            }
+            catch (System.Exception ex)
+            {
+                ReportError(ex);
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Writes one SEND_LOG row with ID recordId; the record's fields 1 to 8 fill the columns in
+        /// the order SearchSendLogHtml shows them.
+        /// </summary>
+        public bool WriteInSendLog(string recordId, DynamicArray record)
+        {
+            try
+            {
+                var columns = new[] { "PayloadID", "TRADING_PARTNER", "TRANSACTION_TYPE", "SENT_DATE", "SENT_TIME", "FILENAME", "INTERCHANGEID", "GROUP_CTRL_NO" };
+                var parameters = new List<IDbDataParameter> { _dbManager.CreateParameter("ID", recordId, DbType.String) };
+                for (int i = 0; i < columns.Length; i++)
+                {
+                    parameters.Add(_dbManager.CreateParameter(columns[i], (string)record.Field(i + 1), DbType.String));
+                }
+                string query = "INSERT INTO SEND_LOG(ID, " + string.Join(", ", columns) + ") VALUES (@" + string.Join(", @", parameters.Select(x => x.ParameterName)) + ")";
+                _dbManager.Insert(query, CommandType.Text, parameters.ToArray());
+            }
+            catch (System.Exception ex)
+            {
+                ReportError(ex);
                 return false;
             }
             return true;
