@@ -14,6 +14,11 @@ namespace IxreNix.CoreServerAdmin.Forms {
             this.InitializeComponent();
         }
 
+        /// <summary>The page's scripts reach <paramref name="scriptingObject"/> as window.external (the send log's viewLog).</summary>
+        public FrmViewHTML(object scriptingObject) : this() {
+            this.viewDatabaseLogDetailsWB.ObjectForScripting = scriptingObject;
+        }
+
         public void SetHtmlText(string htmlText) {
             // Replaces the whole page on each call, and the string is rendered as HTML, so callers
             // pass complete markup.

@@ -14,13 +14,12 @@ namespace IxreNix.CoreServerAdmin.Models
 
         public ConfigSettingsProvider()
         {
-            // A newly created file is empty and XElement.Load cannot parse an empty file, so the
-            // first ReadConfig here throws.
+            // A missing file is created with an empty root, to which ReadConfig adds the QLM element.
             _configFullPath = _configPath + _configFile;
             if (!File.Exists(_configFullPath))
             {
                 Directory.CreateDirectory(_configPath);
-                File.Create(_configFullPath).Close();
+                new XElement("RTConfig").Save(_configFullPath);
                 ReadConfig();
             }
         }
