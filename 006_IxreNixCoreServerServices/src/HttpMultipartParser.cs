@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -15,7 +15,7 @@ namespace IxreNix.CoreServerServices
     {
         public HttpMultipartParser(Stream stream, string filePartName)
         {
-            this.Parameters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            this.Parameters = new NameValueCollection();
             using (var memory = new MemoryStream())
             {
                 stream.CopyTo(memory);
@@ -29,9 +29,10 @@ namespace IxreNix.CoreServerServices
         public bool Success { get; private set; }
 
         /// <summary>
-        /// Form field values by field name, matched without regard to case.
+        /// Form field values by field name, matched without regard to case; a field the body
+        /// lacks reads as null.
         /// </summary>
-        public Dictionary<string, string> Parameters { get; private set; }
+        public NameValueCollection Parameters { get; private set; }
 
         /// <summary>
         /// Bytes of the file part; null when the body has none.

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Linq;
 using System.ServiceModel;
 using IxreNix.BLL.Logger;
 using IxreNix.CoreServerServices.Interfaces;
@@ -46,9 +48,12 @@ namespace IxreNix.CoreServerServices.Services
         }
 
         /// <summary>
-        /// Adds one TRANS_LOG row for a step of a call. FetchResult, FetchAck and
-        /// GetErrorsFromTransLog find rows by PayloadID and read ResponseFile, AcknowledgementFile,
-        /// ErrorCode and ErrorMessage. A failed write is logged and does not end the call.
+        /// Saves a step of a call into the TRANS_LOG row that tranType (the row's key, e.g.
+        /// "TP1*a.x12" or the PayloadID; an empty key is a key too) and realtimepayloadID name:
+        /// an existing row takes the values given, a null or empty argument leaving its column as
+        /// it is; otherwise the row is added. FetchResult, FetchAck and GetErrorsFromTransLog find
+        /// rows by PayloadID and read ResponseFile, AcknowledgementFile, ErrorCode and
+        /// ErrorMessage. A failed write is logged and does not end the call.
         /// </summary>
         private void SaveToTransLog(string tranType, string realtimepayloadID, string tradingPartnerId, string tranStatus, string payloadType,
             DateTime? requestTime, TimeSpan? requestDuration, string responsePayloadType, string responsePayloadId,
@@ -58,33 +63,44 @@ namespace IxreNix.CoreServerServices.Services
             try
             {
                 var dbManager = new DBManager(_dbSettings);
-                string query = "INSERT INTO TRANS_LOG (TRANSACTION_TYPE, PayloadID, TRADING_PARTNER, TranStatus, PayloadType, PROCESS_DATE, Process_Time, " +
-                               "ResponsePayloadType, ResponsePayloadID, ResponseTime, ResponseDuration, ApplicationServer, PayloadSize, " +
-                               "ResponseFile, AcknowledgementFile, StatusCode, ErrorCode, ErrorMessage) " +
-                               "VALUES (@TranType, @PayloadID, @TradingPartner, @TranStatus, @PayloadType, @ProcessDate, @ProcessTime, " +
-                               "@ResponsePayloadType, @ResponsePayloadID, @ResponseTime, @ResponseDuration, @ApplicationServer, @PayloadSize, " +
-                               "@ResponseFile, @AcknowledgementFile, @StatusCode, @ErrorCode, @ErrorMessage)";
-                dbManager.Insert(query, CommandType.Text, new[]
+                var columns = new (string Column, object Value, DbType Type)[]
                 {
-                    dbManager.CreateParameter("TranType", tranType, DbType.String),
-                    dbManager.CreateParameter("PayloadID", realtimepayloadID, DbType.String),
-                    dbManager.CreateParameter("TradingPartner", tradingPartnerId, DbType.String),
-                    dbManager.CreateParameter("TranStatus", tranStatus, DbType.String),
-                    dbManager.CreateParameter("PayloadType", payloadType, DbType.String),
-                    dbManager.CreateParameter("ProcessDate", requestTime, DbType.Date),
-                    dbManager.CreateParameter("ProcessTime", requestDuration, DbType.Time),
-                    dbManager.CreateParameter("ResponsePayloadType", responsePayloadType, DbType.String),
-                    dbManager.CreateParameter("ResponsePayloadID", responsePayloadId, DbType.String),
-                    dbManager.CreateParameter("ResponseTime", responseTime, DbType.Int64),
-                    dbManager.CreateParameter("ResponseDuration", responseDuration, DbType.DateTime),
-                    dbManager.CreateParameter("ApplicationServer", applicationServer, DbType.Time),
-                    dbManager.CreateParameter("PayloadSize", payloadSize, DbType.Int64),
-                    dbManager.CreateParameter("ResponseFile", responseFile, DbType.String),
-                    dbManager.CreateParameter("AcknowledgementFile", acknowledgementFile, DbType.String),
-                    dbManager.CreateParameter("StatusCode", statusCode, DbType.Int32),
-                    dbManager.CreateParameter("ErrorCode", exceptionSource, DbType.String),
-                    dbManager.CreateParameter("ErrorMessage", exceptionMessage, DbType.String)
-                });
+                    ("TRADING_PARTNER", tradingPartnerId, DbType.String),
+                    ("TranStatus", tranStatus, DbType.String),
+                    ("PayloadType", payloadType, DbType.String),
+                    ("PROCESS_DATE", requestTime, DbType.Date),
+                    ("Process_Time", requestDuration, DbType.Time),
+                    ("ResponsePayloadType", responsePayloadType, DbType.String),
+                    ("ResponsePayloadID", responsePayloadId, DbType.String),
+                    ("ResponseTime", responseTime, DbType.Int64),
+                    ("ResponseDuration", responseDuration, DbType.DateTime),
+                    ("ApplicationServer", applicationServer, DbType.Time),
+                    ("PayloadSize", payloadSize, DbType.Int64),
+                    ("ResponseFile", responseFile, DbType.String),
+                    ("AcknowledgementFile", acknowledgementFile, DbType.String),
+                    ("StatusCode", statusCode, DbType.Int32),
+                    ("ErrorCode", exceptionSource, DbType.String),
+                    ("ErrorMessage", exceptionMessage, DbType.String)
+                };
+                Func<IEnumerable<(string Column, object Value, DbType Type)>, IDbDataParameter[]> parameters = given =>
+                    given.Select(c => dbManager.CreateParameter(c.Column, c.Value, c.Type))
+                        .Concat(new[] { dbManager.CreateParameter("TranType", tranType, DbType.String), dbManager.CreateParameter("PayloadID", realtimepayloadID, DbType.String) })
+                        .ToArray();
+                const string where = " WHERE TRANSACTION_TYPE = @TranType AND PayloadID = @PayloadID";
+
+                if (Convert.ToInt64(dbManager.GetScalarValue("SELECT COUNT(*) FROM TRANS_LOG" + where, CommandType.Text, parameters(new (string, object, DbType)[0]))) > 0)
+                {
+                    var given = columns.Where(c => c.Value != null && !"".Equals(c.Value)).ToList();
+                    if (given.Count > 0)
+                    {
+                        dbManager.Update("UPDATE TRANS_LOG SET " + string.Join(", ", given.Select(c => c.Column + " = @" + c.Column)) + where, CommandType.Text, parameters(given));
+                    }
+                }
+                else
+                {
+                    dbManager.Insert("INSERT INTO TRANS_LOG (TRANSACTION_TYPE, PayloadID, " + string.Join(", ", columns.Select(c => c.Column)) + ") " +
+                                     "VALUES (@TranType, @PayloadID, " + string.Join(", ", columns.Select(c => "@" + c.Column)) + ")", CommandType.Text, parameters(columns));
+                }
             }
             catch (Exception error)
             {

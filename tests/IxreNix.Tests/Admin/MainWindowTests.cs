@@ -42,6 +42,10 @@ namespace IxreNix.Tests.Admin
             }
             finally
             {
+                // Mono does not always close owned windows with their owner; one left visible
+                // would make later tests' error messages modal.
+                foreach (var owned in window.OwnedForms)
+                    owned.Close();
                 window.Close();
                 db.Update("DELETE FROM TRANS_LOG WHERE PayloadID IN (@id, @other)", CommandType.Text, id());
                 db.Update("DELETE FROM RealTime_Log WHERE PayloadId = @id", CommandType.Text, id());

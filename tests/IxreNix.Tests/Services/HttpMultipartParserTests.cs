@@ -41,8 +41,20 @@ namespace IxreNix.Tests.Services
             Assert.Equal("f81d4fae-7dec-11d0-a765-00a0c91e6bf6", parser.Parameters["payloadid"]);
             Assert.Equal("pässword", parser.Parameters["password"]);
             Assert.Equal("2.2.0", parser.Parameters["coreruleversion"]);
-            Assert.False(parser.Parameters.ContainsKey("payload"));
+            Assert.Null(parser.Parameters["payload"]);
             Assert.Equal(payload, parser.FileContents);
+        }
+
+        [Fact]
+        public void FieldTheBodyLacksReadsAsNull()
+        {
+            var content = new MultipartFormDataContent("XbCY-boundary-2");
+            content.Add(new StringContent("user1"), "UserName");
+
+            var parser = new HttpMultipartParser(new MemoryStream(content.ReadAsByteArrayAsync().Result), "payload");
+
+            Assert.Equal("user1", parser.Parameters["username"]);
+            Assert.Null(parser.Parameters["password"]);
         }
 
         [Fact]
