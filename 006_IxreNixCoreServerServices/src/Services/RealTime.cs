@@ -82,24 +82,25 @@ namespace IxreNix.CoreServerServices.Services
                     ("ErrorCode", exceptionSource, DbType.String),
                     ("ErrorMessage", exceptionMessage, DbType.String)
                 };
-                Func<IEnumerable<(string Column, object Value, DbType Type)>, IDbDataParameter[]> parameters = given =>
-                    given.Select(c => dbManager.CreateParameter(c.Column, c.Value, c.Type))
-                        .Concat(new[] { dbManager.CreateParameter("TranType", tranType, DbType.String), dbManager.CreateParameter("PayloadID", realtimepayloadID, DbType.String) })
-                        .ToArray();
+                // DBManager copies each parameter into the command it runs, so one pair of key
+                // parameters serves all three queries.
+                var key = new[] { dbManager.CreateParameter("TranType", tranType, DbType.String), dbManager.CreateParameter("PayloadID", realtimepayloadID, DbType.String) };
+                IDbDataParameter[] Parameters(IEnumerable<(string Column, object Value, DbType Type)> given) =>
+                    given.Select(c => dbManager.CreateParameter(c.Column, c.Value, c.Type)).Concat(key).ToArray();
                 const string where = " WHERE TRANSACTION_TYPE = @TranType AND PayloadID = @PayloadID";
 
-                if (Convert.ToInt64(dbManager.GetScalarValue("SELECT COUNT(*) FROM TRANS_LOG" + where, CommandType.Text, parameters(new (string, object, DbType)[0]))) > 0)
+                if (Convert.ToInt64(dbManager.GetScalarValue("SELECT COUNT(*) FROM TRANS_LOG" + where, CommandType.Text, key)) > 0)
                 {
                     var given = columns.Where(c => c.Value != null && !"".Equals(c.Value)).ToList();
                     if (given.Count > 0)
                     {
-                        dbManager.Update("UPDATE TRANS_LOG SET " + string.Join(", ", given.Select(c => c.Column + " = @" + c.Column)) + where, CommandType.Text, parameters(given));
+                        dbManager.Update("UPDATE TRANS_LOG SET " + string.Join(", ", given.Select(c => c.Column + " = @" + c.Column)) + where, CommandType.Text, Parameters(given));
                     }
                 }
                 else
                 {
                     dbManager.Insert("INSERT INTO TRANS_LOG (TRANSACTION_TYPE, PayloadID, " + string.Join(", ", columns.Select(c => c.Column)) + ") " +
-                                     "VALUES (@TranType, @PayloadID, " + string.Join(", ", columns.Select(c => "@" + c.Column)) + ")", CommandType.Text, parameters(columns));
+                                     "VALUES (@TranType, @PayloadID, " + string.Join(", ", columns.Select(c => "@" + c.Column)) + ")", CommandType.Text, Parameters(columns));
                 }
             }
             catch (Exception error)
