@@ -39,6 +39,7 @@ namespace ZalmeTor.CoreServerHosts
                     {
                         wasRunning = true;
                         x.Stop();
+                        x.WaitForStatus(ServiceControllerStatus.Stopped);
                     }
 
                     ServiceInstaller ssi = new ServiceInstaller();

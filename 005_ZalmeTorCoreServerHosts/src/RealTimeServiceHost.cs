@@ -313,7 +313,15 @@ namespace ZalmeTor.CoreServerHosts
 				_logger.Error(ex);
 				if (!License.IsEvaluation)
 				{
-					secHost?.Abort();
+					// The host that failed to open is aborted; one already open keeps serving.
+					if (secHost?.State != CommunicationState.Opened)
+					{
+						secHost?.Abort();
+					}
+					if (mTLSHost?.State != CommunicationState.Opened)
+					{
+						mTLSHost?.Abort();
+					}
 				}
 			}
 			catch (Exception ex)
@@ -457,6 +465,8 @@ namespace ZalmeTor.CoreServerHosts
 			catch (Exception ex)
 			{
 				_logger.Error(ex);
+				host.Abort();
+				host = null;
 			}
 			try
 			{
@@ -469,6 +479,8 @@ namespace ZalmeTor.CoreServerHosts
 			catch (Exception ex)
 			{
 				_logger.Error(ex);
+				secHost.Abort();
+				secHost = null;
 			}
 			try
 			{
@@ -481,6 +493,8 @@ namespace ZalmeTor.CoreServerHosts
 			catch (Exception ex)
 			{
 				_logger.Error(ex);
+				mTLSHost.Abort();
+				mTLSHost = null;
 			}
 
 			_logger.Info("Reatime Server Stopped...");

@@ -25,11 +25,6 @@ namespace IxreNix.BLL.Logger
 
         public ConcurrentBag<RealTimeLogItem> RealTimeLogItems = new ConcurrentBag<RealTimeLogItem>();
 
-        private static string EscapeSqlValue(string value)
-        {
-            return value?.Replace("'", "''");
-        }
-
         private static string HtmlEncode(object value)
         {
             return WebUtility.HtmlEncode(value?.ToString());
@@ -50,12 +45,8 @@ namespace IxreNix.BLL.Logger
             Nullable<int> skip,
             Nullable<int> take)
         {
-            payloadId = EscapeSqlValue(payloadId);
-            tradingPartner = EscapeSqlValue(tradingPartner);
-            transactionType = EscapeSqlValue(transactionType);
-            errorCode = EscapeSqlValue(errorCode);
-
             var dbManager = new DBManager(DBSettings);
+            var parameters = new List<IDbDataParameter>();
             string query;
             bool first = true;
 
@@ -63,38 +54,42 @@ namespace IxreNix.BLL.Logger
 
             if (!string.IsNullOrEmpty(payloadId))
             {
-                query += " WHERE PayloadID LIKE '%" + payloadId + "%'";
+                parameters.Add(dbManager.CreateParameter("payloadId", "%" + payloadId + "%", DbType.String));
+                query += " WHERE PayloadID LIKE @payloadId";
                 first = false;
             }
 
             if (!string.IsNullOrEmpty(tradingPartner))
             {
+                parameters.Add(dbManager.CreateParameter("tradingPartner", "%" + tradingPartner + "%", DbType.String));
                 if (first)
                 {
-                    query += " WHERE TRADING_PARTNER LIKE '%" + tradingPartner + "%'";
+                    query += " WHERE TRADING_PARTNER LIKE @tradingPartner";
                     first = false;
                 }
                 else
                 {
-                    query += " AND TRADING_PARTNER LIKE '%" + tradingPartner + "%'";
+                    query += " AND TRADING_PARTNER LIKE @tradingPartner";
                 }
             }
 
             if (!string.IsNullOrEmpty(transactionType))
             {
+                parameters.Add(dbManager.CreateParameter("transactionType", "%" + transactionType + "%", DbType.String));
                 if (first)
                 {
-                    query += " WHERE TRANSACTION_TYPE LIKE '%" + transactionType + "%'";
+                    query += " WHERE TRANSACTION_TYPE LIKE @transactionType";
                     first = false;
                 }
                 else
                 {
-                    query += " AND TRANSACTION_TYPE LIKE '%" + transactionType + "%'";
+                    query += " AND TRANSACTION_TYPE LIKE @transactionType";
                 }
             }
 
             if (!string.IsNullOrEmpty(errorCode))
             {
+                parameters.Add(dbManager.CreateParameter("errorCode", "%" + errorCode + "%", DbType.String));
                 if (first)
                 {
                     if (errorCode == "Blank")
@@ -103,7 +98,7 @@ namespace IxreNix.BLL.Logger
                     }
                     else
                     {
-                        query += " WHERE ErrorCode LIKE '%" + errorCode + "%'";
+                        query += " WHERE ErrorCode LIKE @errorCode";
                     }
 
                     first = false;
@@ -116,7 +111,7 @@ namespace IxreNix.BLL.Logger
                     }
                     else
                     {
-                        query += " AND ErrorCode LIKE '%" + errorCode + "%'";
+                        query += " AND ErrorCode LIKE @errorCode";
                     }
                 }
             }
@@ -160,7 +155,7 @@ namespace IxreNix.BLL.Logger
                 query += " OFFSET " + skip + " ROWS FETCH NEXT " + take + " ROWS ONLY" ;
             }
 
-            var dt = dbManager.GetDataTable(query, CommandType.Text);
+            var dt = dbManager.GetDataTable(query, CommandType.Text, parameters.ToArray());
 
             return dt;
         }
@@ -171,13 +166,10 @@ namespace IxreNix.BLL.Logger
                                     Nullable<DateTime> startProcessDate,
                                     Nullable<DateTime> endProcessDate,bool IncludeOrphanRecords = false)
         {
-            payloadId = EscapeSqlValue(payloadId);
-            tradingPartner = EscapeSqlValue(tradingPartner);
-            transactionType = EscapeSqlValue(transactionType);
-
             string html = "<table><tr><th>Action</th><th>Payload Id</th><th>Trading Partner</th><th>Type</th><th>Date</th><th>Time</th><th>File Name</th><th>Interchange ID</th><th>Group Ctrl NO</th></tr>";
 
             var manager = new DBManager(DBSettings);
+            var parameters = new List<IDbDataParameter>();
             string query;
             bool first = true;
 
@@ -185,33 +177,36 @@ namespace IxreNix.BLL.Logger
 
             if (!string.IsNullOrEmpty(payloadId))
             {
-                query += " WHERE PayloadID LIKE '%" + payloadId + "%'";
+                parameters.Add(manager.CreateParameter("payloadId", "%" + payloadId + "%", DbType.String));
+                query += " WHERE PayloadID LIKE @payloadId";
                 first = false;
             }
 
             if (!string.IsNullOrEmpty(tradingPartner))
             {
+                parameters.Add(manager.CreateParameter("tradingPartner", "%" + tradingPartner + "%", DbType.String));
                 if (first)
                 {
-                    query += " WHERE TRADING_PARTNER LIKE '%" + tradingPartner + "%'";
+                    query += " WHERE TRADING_PARTNER LIKE @tradingPartner";
                     first = false;
                 }
                 else
                 {
-                    query += " AND TRADING_PARTNER LIKE '%" + tradingPartner + "%'";
+                    query += " AND TRADING_PARTNER LIKE @tradingPartner";
                 }
             }
 
             if (!string.IsNullOrEmpty(transactionType))
             {
+                parameters.Add(manager.CreateParameter("transactionType", "%" + transactionType + "%", DbType.String));
                 if (first)
                 {
-                    query += " WHERE TRANSACTION_TYPE LIKE '%" + transactionType + "%'";
+                    query += " WHERE TRANSACTION_TYPE LIKE @transactionType";
                     first = false;
                 }
                 else
                 {
-                    query += " AND TRANSACTION_TYPE LIKE '%" + transactionType + "%'";
+                    query += " AND TRANSACTION_TYPE LIKE @transactionType";
                 }
             }
 
@@ -257,7 +252,7 @@ namespace IxreNix.BLL.Logger
                              "<td>" + "" + "</td>";
             }
 
-            var rdr = manager.GetDataReader(query, CommandType.Text, null, out IDbConnection connection);
+            var rdr = manager.GetDataReader(query, CommandType.Text, parameters.ToArray(), out IDbConnection connection);
             using (connection)
             {
                 while (rdr.Read())
@@ -291,9 +286,11 @@ namespace IxreNix.BLL.Logger
                 ? "SELECT TOP(200) * FROM RealTime_Log "
                 : "SELECT * FROM RealTime_Log ";
 
+            IDbDataParameter[] parameters = null;
             if (!string.IsNullOrEmpty(payloadId) && payloadId.ToLower() != "all")
             {
-                query += " WHERE PayloadID = '" + EscapeSqlValue(payloadId) + "' ";
+                parameters = new[] { manager.CreateParameter("payloadId", payloadId, DbType.String) };
+                query += " WHERE PayloadID = @payloadId ";
             }
 
             query += "order by WrittenOn asc, Id desc";
@@ -302,7 +299,7 @@ namespace IxreNix.BLL.Logger
                 query += " LIMIT 200";
             }
 
-            var rdr = manager.GetDataReader(query, CommandType.Text, null, out IDbConnection connection);
+            var rdr = manager.GetDataReader(query, CommandType.Text, parameters, out IDbConnection connection);
             using (connection)
             {
                 while (rdr.Read())
@@ -335,9 +332,11 @@ namespace IxreNix.BLL.Logger
                 ? "SELECT TOP(200) * FROM TRANS_LOG_ERRORS "
                 : "SELECT * FROM TRANS_LOG_ERRORS ";
 
+            IDbDataParameter[] parameters = null;
             if (!string.IsNullOrEmpty(payloadId) && payloadId.ToLower() != "all")
             {
-                query += " WHERE TRANS_LOG_ID like '%_" + EscapeSqlValue(payloadId) + "_%' ";
+                parameters = new[] { manager.CreateParameter("payloadId", "%_" + payloadId + "_%", DbType.String) };
+                query += " WHERE TRANS_LOG_ID like @payloadId ";
             }
 
             query += "order by ID desc";
@@ -346,7 +345,7 @@ namespace IxreNix.BLL.Logger
                 query += " LIMIT 200";
             }
 
-            var rdr = manager.GetDataReader(query, CommandType.Text, null, out IDbConnection connection);
+            var rdr = manager.GetDataReader(query, CommandType.Text, parameters, out IDbConnection connection);
             using (connection)
             {
                 while (rdr.Read())
@@ -802,7 +801,7 @@ namespace IxreNix.BLL.Logger
             string writtenAt,
             string warningText, bool showWarning = false)
         {
-            var logText = ConsoleLog.ConsoleBox.InformationBox(warningText).Replace("'", "''");
+            var logText = ConsoleLog.ConsoleBox.WarningBox(warningText, debugMode: showWarning).Replace("'", "''");
 
             if (writtenAt.IsSQLInjection() ||
                 payloadId.IsSQLInjection() ||

@@ -50,7 +50,7 @@ namespace IxreNix.Common.Models
         public bool ServiceModeStatus { get; set; }
         public String ServiceModeBackInServiceDate { get; set; }
         public String ServiceModeServiceMessage { get; set; }
-        public Int32 ProcessWaitTimeout { get; set; }
+        public Int32 ProcessWaitTimeout { get; set; } = 30;
         public static RTConfig Instance
         {
             get
@@ -106,7 +106,7 @@ namespace IxreNix.Common.Models
                         this.ServerIP = root.SelectSingleNode("ConnectionData/ServerIP")?.InnerText;
                         this.User = root.SelectSingleNode("ConnectionData/User")?.InnerText;
                         this.Password = root.SelectSingleNode("ConnectionData/Password")?.InnerText;
-                        this.IntegratedSecurity = root.SelectSingleNode("ConnectionData/DatabaseType")?.InnerText;
+                        this.IntegratedSecurity = root.SelectSingleNode("ConnectionData/IntegratedSecurity")?.InnerText;
                         this.Tested = root.SelectSingleNode("ConnectionData/Tested")?.InnerText;
                         this.Direct = root.SelectSingleNode("ConnectionData/Direct")?.InnerText == "true" ? true : false;
                         this.PortOracle = root.SelectSingleNode("ConnectionData/PortOracle")?.InnerText;
@@ -140,8 +140,9 @@ namespace IxreNix.Common.Models
                     this.AllowUnsecured = false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                NLog.LogManager.GetCurrentClassLogger().Error(ex, "RTConfig.xml could not be read.");
                 this.RtMimeExt = this.BatchMimeExt = this.RtSoapExt = this.BatchSoapExt = this.Inbox = this.TestPort = this.Port = this.BaseAddress = "";
                 this.AllowUnsecured = NeverCheckForUpdate = false;
             }

@@ -42,7 +42,7 @@ namespace IxreNix.Common.Regitries {
 			try {
 				// CreateSubKey here means even this read-only check creates the regSettings key
 				// when it is missing.
-				var regkey = GetRootHive().CreateSubKey("SOFTWARE\\IxreNix\\regSettings\\", true);
+				using var regkey = GetRootHive().CreateSubKey("SOFTWARE\\IxreNix\\regSettings\\", true);
 				return regkey != null && regkey.GetValue("attempted-migrating")?.ToString() == "true";
 			}
 			catch {
@@ -161,9 +161,11 @@ namespace IxreNix.Common.Regitries {
 						regSettings = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\IxreNix\regSettings\", true);
 						regSettings.SetValue("view", Environment.Is64BitOperatingSystem ? "64" : "32");
 					}
-					return regSettings.GetValue("view").ToString() == "32"
-						? RegistryView.Registry32
-						: RegistryView.Registry64;
+					using (regSettings) {
+						return regSettings.GetValue("view").ToString() == "32"
+							? RegistryView.Registry32
+							: RegistryView.Registry64;
+					}
 				}
 				catch {
 					// ignored
@@ -188,9 +190,11 @@ namespace IxreNix.Common.Regitries {
 					regSettings.SetValue("source", "local");
 				}
 
-				return regSettings == null || regSettings.GetValue("source")?.ToString() == "local"
-					? RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegView)
-					: RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegView);
+				using (regSettings) {
+					return regSettings == null || regSettings.GetValue("source")?.ToString() == "local"
+						? RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegView)
+						: RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegView);
+				}
 			}
 			catch {
 				// Any failure falls back to the current user hive.
@@ -354,7 +358,7 @@ namespace IxreNix.Common.Regitries {
 
 					var hive = _hiveOfProgram + registryPath;
 
-					var regKey = _currentRootHive.CreateSubKey(hive,true);
+					using var regKey = _currentRootHive.CreateSubKey(hive,true);
 					if (regKey == null) {
 						throw new Exception("Can't create key " + hive + " in registry");
 					}
@@ -390,7 +394,7 @@ namespace IxreNix.Common.Regitries {
 
 					var hive = _hiveOfProgram + registryPath;
 
-					RegistryKey regKey = _currentRootHive.CreateSubKey(hive, true);
+					using RegistryKey regKey = _currentRootHive.CreateSubKey(hive, true);
 					if (regKey == null)
 					{
 						throw new Exception("Can't create key " + hive + " in registry");
@@ -444,7 +448,7 @@ namespace IxreNix.Common.Regitries {
 					// while enumerating the dictionary would throw.
 					var temp = new Dictionary<string, RegistryItem>();
 					foreach (var item in _dictRegistryPathes) {
-						var regKey = _currentRootHive.CreateSubKey(item.Value.RegistryPath);
+						using var regKey = _currentRootHive.CreateSubKey(item.Value.RegistryPath);
 						if (regKey == null) {
 							throw new Exception("Can't create key " + item.Value.RegistryPath + " in registry");
 						}

@@ -65,7 +65,7 @@ namespace IxreNix.CoreServerServices.Console
         {
             // Create new stdout handle.
             AllocConsole();
-            IntPtr stdHandle = new IntPtr(0x07);
+            IntPtr stdHandle = CreateFile("CONOUT$", GENERIC_WRITE | GENERIC_READ, FileShare.Write, IntPtr.Zero, FileMode.OpenOrCreate, 0, IntPtr.Zero);
             if (GetStdHandle(StdOutputHandle) != stdHandle)
             {
                 SetStdHandle(StdOutputHandle, stdHandle);

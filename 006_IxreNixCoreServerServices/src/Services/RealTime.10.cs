@@ -416,9 +416,9 @@ namespace IxreNix.CoreServerServices.Services
                         }
 
                         // payload is dereferenced here, so the fetch has to return a string and
-                        // not null. An empty string gives a PayloadLength of "0". Length counts
-                        // UTF-16 code units of the string.
-                        multipartContent.Add(StringContentWithoutContentType(payload.Length.ToString()), "\"PayloadLength\"");
+                        // not null. An empty string gives a PayloadLength of "0". It counts the
+                        // UTF-8 bytes sent in the Payload part.
+                        multipartContent.Add(StringContentWithoutContentType(System.Text.Encoding.UTF8.GetByteCount(payload).ToString()), "\"PayloadLength\"");
                         multipartContent.Add(StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
                         multipartContent.Add(StringContentWithoutContentType(RTConfig.Instance.SenderID), "\"SenderID\"");
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
@@ -454,7 +454,7 @@ namespace IxreNix.CoreServerServices.Services
                             // stripped and the first 48 characters are kept with "..." appended.
                             // For a 100-character payload with no whitespace the box shows 48
                             // characters plus the dots, 51 in all.
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : payload.RemoveWhitespace().Substring(0, 3 * 16) + "...";
+                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -478,7 +478,7 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "PayloadLength" },
-                                    Definition = new BoxItem { Text = payload.Length.ToString(), Color = ConsoleColor.Cyan },
+                                    Definition = new BoxItem { Text = System.Text.Encoding.UTF8.GetByteCount(payload).ToString(), Color = ConsoleColor.Cyan },
                                 },
                                 new BoxDefinition
                                 {
@@ -612,7 +612,7 @@ namespace IxreNix.CoreServerServices.Services
                         }
 
                         // Dereferences payload as well, so the fetch must return a string.
-                        multipartContent.Add(StringContentWithoutContentType(payload.Length.ToString()), "\"PayloadLength\"");
+                        multipartContent.Add(StringContentWithoutContentType(System.Text.Encoding.UTF8.GetByteCount(payload).ToString()), "\"PayloadLength\"");
                         multipartContent.Add(StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
                         multipartContent.Add(StringContentWithoutContentType(RTConfig.Instance.SenderID), "\"SenderID\"");
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
@@ -632,7 +632,7 @@ namespace IxreNix.CoreServerServices.Services
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : payload.RemoveWhitespace().Substring(0, 3 * 16) + "...";
+                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -656,7 +656,7 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "PayloadLength" },
-                                    Definition = new BoxItem { Text = payload.Length.ToString(), Color = ConsoleColor.Cyan },
+                                    Definition = new BoxItem { Text = System.Text.Encoding.UTF8.GetByteCount(payload).ToString(), Color = ConsoleColor.Cyan },
                                 },
                                 new BoxDefinition
                                 {
@@ -709,7 +709,7 @@ namespace IxreNix.CoreServerServices.Services
 
                     case "X12_005010_Request_Batch_Results_277":
 
-                        multipartContent.Add(StringContentWithoutContentType("X12_271_Response_005010X279A1"), "\"PayloadType\"");
+                        multipartContent.Add(StringContentWithoutContentType("X12_277_Response_005010X212"), "\"PayloadType\"");
                         multipartContent.Add(StringContentWithoutContentType("Batch"), "\"ProcessingMode\"");
                         multipartContent.Add(StringContentWithoutContentType(payloadID), "\"PayloadID\"");
 
@@ -728,7 +728,7 @@ namespace IxreNix.CoreServerServices.Services
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("Fetched results Payload failed.", false, "Error", 100, RTConfig.Instance.DebugMode));
                         }
 
-                        multipartContent.Add(StringContentWithoutContentType(payload.Length.ToString()), "\"PayloadLength\"");
+                        multipartContent.Add(StringContentWithoutContentType(System.Text.Encoding.UTF8.GetByteCount(payload).ToString()), "\"PayloadLength\"");
                         multipartContent.Add(StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
                         multipartContent.Add(StringContentWithoutContentType(RTConfig.Instance.SenderID), "\"SenderID\"");
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
@@ -748,7 +748,7 @@ namespace IxreNix.CoreServerServices.Services
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : payload.RemoveWhitespace().Substring(0, 3 * 16) + "...";
+                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -757,7 +757,7 @@ namespace IxreNix.CoreServerServices.Services
                                 new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "PayloadType" },
-                                    Definition = new BoxItem { Text = "X12_271_Response_00510X279A1", Color= ConsoleColor.Cyan },
+                                    Definition = new BoxItem { Text = "X12_277_Response_005010X212", Color= ConsoleColor.Cyan },
                                 },
                                 new BoxDefinition
                                 {
@@ -772,7 +772,7 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "PayloadLength" },
-                                    Definition = new BoxItem { Text = payload.Length.ToString(), Color = ConsoleColor.Cyan },
+                                    Definition = new BoxItem { Text = System.Text.Encoding.UTF8.GetByteCount(payload).ToString(), Color = ConsoleColor.Cyan },
                                 },
                                 new BoxDefinition
                                 {
@@ -845,7 +845,7 @@ namespace IxreNix.CoreServerServices.Services
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("Fetched results Payload failed.", false, "Error", 100, RTConfig.Instance.DebugMode));
                         }
 
-                        multipartContent.Add(StringContentWithoutContentType(payload.Length.ToString()), "\"PayloadLength\"");
+                        multipartContent.Add(StringContentWithoutContentType(System.Text.Encoding.UTF8.GetByteCount(payload).ToString()), "\"PayloadLength\"");
                         multipartContent.Add(StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
                         multipartContent.Add(StringContentWithoutContentType(RTConfig.Instance.SenderID), "\"SenderID\"");
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
@@ -865,7 +865,7 @@ namespace IxreNix.CoreServerServices.Services
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : payload.RemoveWhitespace().Substring(0, 3 * 16) + "...";
+                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -889,7 +889,7 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "PayloadLength" },
-                                    Definition = new BoxItem { Text = payload.Length.ToString(), Color = ConsoleColor.Cyan },
+                                    Definition = new BoxItem { Text = System.Text.Encoding.UTF8.GetByteCount(payload).ToString(), Color = ConsoleColor.Cyan },
                                 },
                                 new BoxDefinition
                                 {
@@ -959,7 +959,7 @@ namespace IxreNix.CoreServerServices.Services
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("Fetched results Payload failed.", false, "Error", 100, RTConfig.Instance.DebugMode));
                         }
 
-                        multipartContent.Add(StringContentWithoutContentType(payload.Length.ToString()), "\"PayloadLength\"");
+                        multipartContent.Add(StringContentWithoutContentType(System.Text.Encoding.UTF8.GetByteCount(payload).ToString()), "\"PayloadLength\"");
                         multipartContent.Add(StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
                         multipartContent.Add(StringContentWithoutContentType(RTConfig.Instance.SenderID), "\"SenderID\"");
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
@@ -979,7 +979,7 @@ namespace IxreNix.CoreServerServices.Services
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : payload.RemoveWhitespace().Substring(0, 3 * 16) + "...";
+                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -1003,7 +1003,7 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "PayloadLength" },
-                                    Definition = new BoxItem { Text = payload.Length.ToString(), Color = ConsoleColor.Cyan },
+                                    Definition = new BoxItem { Text = System.Text.Encoding.UTF8.GetByteCount(payload).ToString(), Color = ConsoleColor.Cyan },
                                 },
                                 new BoxDefinition
                                 {
@@ -1139,7 +1139,7 @@ namespace IxreNix.CoreServerServices.Services
 
                     case "X12_278_Request_Batch_Results_005010X216E1_2":
 
-                        multipartContent.Add(StringContentWithoutContentType("X12_271_Response_005010X216E1_2"), "\"PayloadType\"");
+                        multipartContent.Add(StringContentWithoutContentType("X12_278_Response_005010X216E1_2"), "\"PayloadType\"");
                         multipartContent.Add(StringContentWithoutContentType("Batch"), "\"ProcessingMode\"");
                         multipartContent.Add(StringContentWithoutContentType(payloadID), "\"PayloadID\"");
 
@@ -1157,7 +1157,7 @@ namespace IxreNix.CoreServerServices.Services
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox("Fetched results Payload failed.", false, "Error", 100, RTConfig.Instance.DebugMode));
                         }
 
-                        multipartContent.Add(StringContentWithoutContentType(payload.Length.ToString()), "\"PayloadLength\"");
+                        multipartContent.Add(StringContentWithoutContentType(System.Text.Encoding.UTF8.GetByteCount(payload).ToString()), "\"PayloadLength\"");
                         multipartContent.Add(StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
                         multipartContent.Add(StringContentWithoutContentType(RTConfig.Instance.SenderID), "\"SenderID\"");
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
@@ -1177,7 +1177,7 @@ namespace IxreNix.CoreServerServices.Services
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : payload.RemoveWhitespace().Substring(0, 3 * 16) + "...";
+                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -1186,7 +1186,7 @@ namespace IxreNix.CoreServerServices.Services
                                 new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "PayloadType" },
-                                    Definition = new BoxItem { Text = "X12_277_Response_005010X216E1_2", Color= ConsoleColor.Cyan },
+                                    Definition = new BoxItem { Text = "X12_278_Response_005010X216E1_2", Color= ConsoleColor.Cyan },
                                 },
                                 new BoxDefinition
                                 {
@@ -1201,7 +1201,7 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "PayloadLength" },
-                                    Definition = new BoxItem { Text = payload.Length.ToString(), Color = ConsoleColor.Cyan },
+                                    Definition = new BoxItem { Text = System.Text.Encoding.UTF8.GetByteCount(payload).ToString(), Color = ConsoleColor.Cyan },
                                 },
                                 new BoxDefinition
                                 {
@@ -1365,7 +1365,7 @@ namespace IxreNix.CoreServerServices.Services
                         multipartContent.Add(StringContentWithoutContentType(payloadID), "\"PayloadID\"");
                         // As in the results branches, FetchAck has to return a string; an empty
                         // one gives "0".
-                        multipartContent.Add(StringContentWithoutContentType(payload.Length.ToString()), "\"PayloadLength\"");
+                        multipartContent.Add(StringContentWithoutContentType(System.Text.Encoding.UTF8.GetByteCount(payload).ToString()), "\"PayloadLength\"");
                         multipartContent.Add(StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
                         multipartContent.Add(StringContentWithoutContentType(RTConfig.Instance.SenderID), "\"SenderID\"");
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
@@ -1389,7 +1389,7 @@ namespace IxreNix.CoreServerServices.Services
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : payload.RemoveWhitespace().Substring(0, 3 * 16) + "...";
+                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -1413,7 +1413,7 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "PayloadLength" },
-                                    Definition = new BoxItem { Text = payload.Length.ToString(), Color = ConsoleColor.Cyan },
+                                    Definition = new BoxItem { Text = System.Text.Encoding.UTF8.GetByteCount(payload).ToString(), Color = ConsoleColor.Cyan },
                                 },
                                 new BoxDefinition
                                 {

@@ -204,6 +204,7 @@ namespace IxreNix.CoreServerServices.Services
                         _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.ErrorList(new List<string>() { "Connection to DB failed.", ex.Message }, RTConfig.Instance.DebugMode));
                         _logger.Error(ex);
                         _logger.Info(string.Concat("CurrentCpuUsage: ", getCurrentCpuUsage(), ", AvailableRAM: ", getAvailableRAM()));
+                        throw;
                     }
 
                     WritePayloadToInbox(_senderId, _PayloadID, _timeStamp, _payload, out string outFilePath);
@@ -230,7 +231,7 @@ namespace IxreNix.CoreServerServices.Services
                         }
                         else
                         {
-                            _strPayloadType = RTConfig.Instance.ShowPayLoad ? "See payload below..." : string.Concat(_payload.RemoveWhitespace().Substring(0, 48), "...");
+                            _strPayloadType = RTConfig.Instance.ShowPayLoad ? "See payload below..." : string.Concat(new string(_payload.RemoveWhitespace().Take(48).ToArray()), "...");
                         }
                     }
 
@@ -475,12 +476,10 @@ namespace IxreNix.CoreServerServices.Services
 
                         tempcontent.Add(StringContentWithoutContentType(_strErrMsg), "\"ErrorMessage\"");
 
-                        if (string.IsNullOrEmpty(FetchFileName))
+                        if (!string.IsNullOrEmpty(FetchFileName))
                         {
-                            return null;
+                            tempcontent.Add(ByteArrayContentWithUsing(FileEmpty ? _strFileLocation : _strPayloadRes), "\"Payload\"", FetchFileName);
                         }
-
-                        tempcontent.Add(ByteArrayContentWithUsing(FileEmpty ? _strFileLocation : _strPayloadRes), "\"Payload\"", FetchFileName);
 
 
                         _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.List("RESPONSE", new List<BoxDefinition>() {

@@ -95,14 +95,12 @@ namespace IxreNix.CoreServerServices.Services
                 else
                 {
                     // Payloads of 48 characters or more are shortened for the box. Whitespace is
-                    // removed before the cut, and the substring relies on at least 48
-                    // non-whitespace characters remaining. For example, a 60-character payload
-                    // holding 20 spaces leaves 40 characters, so Substring(0, 48) throws. When
-                    // ShowPayLoad is on, the marker text is set instead, and the full payload is
-                    // logged afterwards.
+                    // removed before the cut, and at most 48 characters are kept: a 60-character
+                    // payload holding 20 spaces shows its 40 others. When ShowPayLoad is on, the
+                    // marker text is set instead, and the full payload is logged afterwards.
                     shortPayLoad = RTConfig.Instance.ShowPayLoad
                         ? "See payload below..."
-                        : message.COREEnvelopeRealTimeRequest.Payload.RemoveWhitespace().Substring(0, 48) + "...";
+                        : new string(message.COREEnvelopeRealTimeRequest.Payload.RemoveWhitespace().Take(48).ToArray()) + "...";
                 }
 
                 // The raw WCF request message is re-read here only to build a masked copy for the
@@ -394,7 +392,7 @@ namespace IxreNix.CoreServerServices.Services
                     // match the exact marker string get the full-payload box.
                     shortPayLoad = RTConfig.Instance.ShowPayLoad
                         ? "See payload below..."
-                        : response.Payload.RemoveWhitespace().Substring(0, 48) + "... ";
+                        : new string(response.Payload.RemoveWhitespace().Take(48).ToArray()) + "... ";
                 }
 
                 _rtLogger.SaveToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID, "S",

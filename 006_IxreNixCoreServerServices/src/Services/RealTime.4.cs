@@ -5,6 +5,7 @@ using IxreNix.Logger.ConsoleLog;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using IxreNix.Common.Utils;
 using IxreNix.BLL.Logger;
 using IxreNix.Common.Models;
@@ -215,7 +216,7 @@ namespace IxreNix.CoreServerServices.Services
                         resposneMessage.PayloadType = "X12_277_Response_005010X212";
                         break;
                     case "X12_278_Request_Batch_Results_005010X217E1":
-                        resposneMessage.PayloadType = "X12_278_Request_005010X217E1";
+                        resposneMessage.PayloadType = "X12_278_Response_005010X217E1";
                         break;
                     case "X12_278_Request_005010X215E1":
                         resposneMessage.PayloadType = "X12_278_Request_005010X215E1";
@@ -234,10 +235,9 @@ namespace IxreNix.CoreServerServices.Services
                 // Always "Batch", whatever ProcessingMode the request carried.
                 resposneMessage.ProcessingMode = "Batch";
                 resposneMessage.PayloadID = message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID;
-                // This counts UTF-16 characters of the string. Payload below holds the UTF-8
-                // bytes, so the two agree only when the text is all ASCII. For example, "é" has a
-                // length of 1 here but encodes to 2 bytes.
-                resposneMessage.PayloadLength = payLoad.Length;
+                // The length in bytes of the UTF-8 Payload below. For example, "é" is one
+                // character but 2 bytes.
+                resposneMessage.PayloadLength = System.Text.Encoding.UTF8.GetByteCount(payLoad);
                 // The "s" format gives local time as yyyy-MM-ddTHH:mm:ss, with no offset and no
                 // fractional seconds.
                 resposneMessage.TimeStamp = System.DateTime.Now.ToString("s");
@@ -279,7 +279,7 @@ namespace IxreNix.CoreServerServices.Services
                     // of being cut to a prefix.
                     oReceivedPayload = RTConfig.Instance.ShowPayLoad
                         ? "See payload below..."
-                        : payLoad.RemoveWhitespace().Substring(0, 48) + "...";
+                        : new string(payLoad.RemoveWhitespace().Take(48).ToArray()) + "...";
                 }
                 // In this list, ErrorCode shows "Success" when it is null or empty. Both error
                 // rows are green when the code is empty or equals "SUCCESS" in any letter case,
@@ -324,7 +324,7 @@ namespace IxreNix.CoreServerServices.Services
                                 },
                                 Definition = new BoxItem()
                                 {
-                                    Text = payLoad.Length.ToString(),
+                                    Text = System.Text.Encoding.UTF8.GetByteCount(payLoad).ToString(),
                                     Color = ConsoleColor.Cyan
                                 }
                             },

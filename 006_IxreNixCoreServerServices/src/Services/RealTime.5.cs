@@ -50,7 +50,7 @@ namespace IxreNix.CoreServerServices.Services
                 _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID, "S",
                                ConsoleTextBox.List("REQUEST", new List<BoxDefinition> (){
                                         new BoxDefinition() {Word =new BoxItem { Text = "PayloadType"}, Definition = new BoxItem { Text = message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadType, Color = ConsoleColor.Cyan }},
-                                        new BoxDefinition() {Word =new BoxItem { Text = "ProcessingMode"}, Definition = new BoxItem { Text = message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadType, Color = ConsoleColor.Cyan }},
+                                        new BoxDefinition() {Word =new BoxItem { Text = "ProcessingMode"}, Definition = new BoxItem { Text = message.COREEnvelopeBatchSubmissionAckRetrievalRequest.ProcessingMode, Color = ConsoleColor.Cyan }},
                                         new BoxDefinition() {Word =new BoxItem { Text = "PayloadID"}, Definition = new BoxItem { Text = message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID, Color = ConsoleColor.Yellow }},
                                         new BoxDefinition() {Word =new BoxItem { Text = "TimeStamp"}, Definition = new BoxItem { Text = message.COREEnvelopeBatchSubmissionAckRetrievalRequest.TimeStamp, Color = ConsoleColor.Cyan }},
                                         new BoxDefinition() {Word =new BoxItem { Text = "SenderID"}, Definition = new BoxItem { Text = message.COREEnvelopeBatchSubmissionAckRetrievalRequest.SenderID, Color = ConsoleColor.Cyan }},
@@ -102,15 +102,15 @@ namespace IxreNix.CoreServerServices.Services
                         // print the full payload separately, so both places must change together.
                         // Otherwise the first 48 non-whitespace characters are shown, e.g. a
                         // 300-character ack logs as its first 48 characters plus "...".
-                        payloadMessage = Common.Models.RTConfig.Instance.ShowPayLoad ? "See payload below..." : responseAck.RemoveWhitespace().Substring(0, 48) + "...";
+                        payloadMessage = Common.Models.RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(responseAck.RemoveWhitespace().Take(48).ToArray()) + "...";
                     }
 
                     AckResponse.PayloadType = RealTimeTransactionType.X12_999_Response_005010X231A1.ToString();
                     AckResponse.ProcessingMode = ProcessingModeType.Batch.ToString();
                     AckResponse.PayloadID = message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID;
-                    // Length in characters of the string, which differs from the byte count of the
-                    // UTF-8 Payload whenever the ack holds non-ASCII characters.
-                    AckResponse.PayloadLength = responseAck.Length;
+                    // The byte count of the UTF-8 Payload, which differs from the string's length
+                    // whenever the ack holds non-ASCII characters.
+                    AckResponse.PayloadLength = System.Text.Encoding.UTF8.GetByteCount(responseAck);
                     // The "s" format gives a sortable local time such as 2024-01-05T14:30:00, with
                     // no offset.
                     AckResponse.TimeStamp = DateTime.Now.ToString("s");
@@ -132,7 +132,7 @@ namespace IxreNix.CoreServerServices.Services
                                                 new BoxDefinition() {Word =new BoxItem { Text = "PayloadType"}, Definition = new BoxItem { Text = RealTimeTransactionType.X12_999_Response_005010X231A1.ToString(), Color = ConsoleColor.Cyan }},
                                                 new BoxDefinition() {Word =new BoxItem { Text = "ProcessingMode"}, Definition = new BoxItem { Text = (ProcessingModeType.Batch).ToString(), Color = ConsoleColor.Cyan }},
                                                 new BoxDefinition() {Word =new BoxItem { Text = "PayloadID"}, Definition = new BoxItem { Text = message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID, Color = ConsoleColor.Yellow }},
-                                                new BoxDefinition() {Word =new BoxItem { Text = "PayloadLength"}, Definition = new BoxItem { Text = responseAck.Length.ToString(), Color = ConsoleColor.Cyan }},
+                                                new BoxDefinition() {Word =new BoxItem { Text = "PayloadLength"}, Definition = new BoxItem { Text = System.Text.Encoding.UTF8.GetByteCount(responseAck).ToString(), Color = ConsoleColor.Cyan }},
                                                 new BoxDefinition() {Word =new BoxItem { Text = "TimeStamp"}, Definition = new BoxItem { Text = DateTime.Now.ToString(), Color = ConsoleColor.Cyan }},
                                                 new BoxDefinition() {Word =new BoxItem { Text = "SenderID"}, Definition = new BoxItem { Text = Common.Models.RTConfig.Instance.SenderID, Color = ConsoleColor.Cyan }},
                                                 new BoxDefinition() {Word =new BoxItem { Text = "ReceiverID"}, Definition = new BoxItem { Text = message.COREEnvelopeBatchSubmissionAckRetrievalRequest.SenderID, Color = ConsoleColor.Cyan }},

@@ -172,7 +172,7 @@ namespace IxreNix.CoreServerServices.Services
                         response.PayloadType = "X12_277_Response_005010X212";
                         break;
                     case "X12_278_Request_Batch_Results_005010X217E1":
-                        response.PayloadType = "X12_278_Request_005010X217E1";
+                        response.PayloadType = "X12_278_Response_005010X217E1";
                         break;
                     case "X12_278_Request_005010X215E1":
                         response.PayloadType = "X12_278_Request_005010X215E1";
@@ -189,9 +189,9 @@ namespace IxreNix.CoreServerServices.Services
                 }
                 response.ProcessingMode = "Batch";
                 response.PayloadID = message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID;
-                // This is the string's character count, not the byte count of the UTF-8 payload
-                // set below. For "é" the length is 1 but the payload has 2 bytes.
-                response.PayloadLength = strPayload.Length;
+                // This is the byte count of the UTF-8 payload set below, not the string's
+                // character count. For "é" the length is 1 but the payload has 2 bytes.
+                response.PayloadLength = Encoding.UTF8.GetByteCount(strPayload);
                 // The "s" format gives local time as yyyy-MM-ddTHH:mm:ss with no offset.
                 response.TimeStamp = DateTime.Now.ToString("s"); ;
                 response.SenderID = RTConfig.Instance.SenderID;
@@ -222,7 +222,7 @@ namespace IxreNix.CoreServerServices.Services
                     // When ShowPayLoad is on, a placeholder goes in the list and the full payload
                     // is written in its own box below. Otherwise the payload is logged as its
                     // first 48 characters, with whitespace removed, plus "...".
-                    strResponsePayLoad = RTConfig.Instance.ShowPayLoad ? "See payload below..." :   strPayload.RemoveWhitespace().Substring(0, 48) + "...";
+                    strResponsePayLoad = RTConfig.Instance.ShowPayLoad ? "See payload below..." :   new string(strPayload.RemoveWhitespace().Take(48).ToArray()) + "...";
                 }
 
                 _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID, "S", ConsoleBox.List("GENERIC RESPONSE", new List<BoxDefinition>()
@@ -230,7 +230,7 @@ namespace IxreNix.CoreServerServices.Services
                     new BoxDefinition() { Word = new BoxItem() { Text = "PayloadType" }, Definition = new BoxItem() {  Text = response.PayloadType , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "ProcessingMode" }, Definition = new BoxItem() {  Text = "Batch" , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "PayloadID" }, Definition = new BoxItem() {  Text = message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID , Color = ConsoleColor.Yellow } },
-                    new BoxDefinition() { Word = new BoxItem() { Text = "PayloadLength" }, Definition = new BoxItem() {  Text = strPayload.Length.ToString() , Color = ConsoleColor.Cyan } },
+                    new BoxDefinition() { Word = new BoxItem() { Text = "PayloadLength" }, Definition = new BoxItem() {  Text = Encoding.UTF8.GetByteCount(strPayload).ToString() , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "TimeStamp" }, Definition = new BoxItem() {  Text = DateTime.Now.ToString() , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "SenderID" }, Definition = new BoxItem() {  Text = RTConfig.Instance.SenderID , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "ReceiverID" }, Definition = new BoxItem() {  Text = message.COREEnvelopeBatchResultsRetrievalRequest.SenderID , Color = ConsoleColor.Cyan } },

@@ -67,7 +67,7 @@ namespace IxreNix.CoreServerServices.Services
                 // When ShowPayLoad is set, m becomes a marker string that triggers the
                 // full-payload warning box further down; otherwise only the first 48
                 // non-whitespace characters are logged, followed by "...".
-                m = RTConfig.Instance.ShowPayLoad ? "See payload below..." : $"{Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {}).RemoveWhitespace().Substring(0, 48)}...";
+                m = RTConfig.Instance.ShowPayLoad ? "See payload below..." : $"{new string(Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {}).RemoveWhitespace().Take(48).ToArray())}...";
             }
                 // The request summary is written to the real-time log buffer here; nothing reaches
                 // the output until BulkWrite runs in the finally block.

@@ -41,7 +41,7 @@ namespace IxreNix.CoreServerServices.Services
                 else
                     payloadPreview = RTConfig.Instance.ShowPayLoad
                                          ? "See payload below..."
-                                         : Encoding.UTF8.GetString(message.COREEnvelopeBatchSubmission.Payload ?? new byte[0]).RemoveWhitespace().Substring(0, 48) + "...";
+                                         : new string(Encoding.UTF8.GetString(message.COREEnvelopeBatchSubmission.Payload ?? new byte[0]).RemoveWhitespace().Take(48).ToArray()) + "...";
 
                 _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchSubmission.PayloadID, "S",
                     ConsoleBox.InformationBox("Processing " +
@@ -486,6 +486,10 @@ namespace IxreNix.CoreServerServices.Services
             try
             {
                 process = Process.Start(start);
+                // The responder's output and error are read and dropped, so it never blocks on a
+                // full pipe.
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
 
                 // The configured timeout is in seconds, and WaitForExit takes milliseconds.
                 // Example: 30 becomes 30000.
@@ -495,12 +499,13 @@ namespace IxreNix.CoreServerServices.Services
                 process.WaitForExit(processWaitTimeout);
                 // Reading ExitCode from a process that has not exited throws
                 // InvalidOperationException. That exception is what the catch below reports as a
-                // timeout.
+                // timeout, after stopping the responder.
                 exitCode = process.ExitCode;
             }
             catch(InvalidOperationException)
             {
                 exitCode = 1;
+                process?.Kill();
                 _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox(string.Format("Responder timed out after {0} seconds", RTConfig.Instance.ProcessWaitTimeout), false, "Error", 100, debugMode: RTConfig.Instance.DebugMode));
                 _rtLogger.SaveSummaryToRealTimeLog(payloadID, "S", ConsoleBox.ErrorBox(
                     $"Responder timed out {RTConfig.Instance.ProcessWaitTimeout} seconds", false, "Error", 100, debugMode: RTConfig.Instance.DebugMode));
@@ -511,7 +516,7 @@ namespace IxreNix.CoreServerServices.Services
             finally
             {
                 // process is null when Process.Start threw before assignment. Disposing releases
-                // the handle but does not stop the child process.
+                // the handle; a responder that timed out was stopped above.
                 if(process != null)
                 {
                     process.Dispose();
@@ -553,9 +558,14 @@ namespace IxreNix.CoreServerServices.Services
 
             try
             {
-                // The returned Process object is not kept. The child keeps running independently
-                // of this request.
-                Process.Start(start);
+                // The child keeps running independently of this request. Its output and error
+                // are read and dropped, so it never blocks on a full pipe, and its Process object
+                // is released when it exits.
+                var process = Process.Start(start);
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                process.EnableRaisingEvents = true;
+                process.Exited += (sender, e) => process.Dispose();
 
                 return true;
             }

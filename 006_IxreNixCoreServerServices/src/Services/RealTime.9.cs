@@ -70,8 +70,13 @@ namespace IxreNix.CoreServerServices.Services
             try 
             { 
                 // A start failure is logged, not thrown, so the caller carries on as if the batch
-                // started.
-                Process.Start(ps); 
+                // started. The program's output and error are read and dropped, so it never blocks
+                // on a full pipe, and its Process object is released when it exits.
+                var process = Process.Start(ps);
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                process.EnableRaisingEvents = true;
+                process.Exited += (sender, e) => process.Dispose();
             } 
             catch (Exception ex) 
             {

@@ -18,12 +18,17 @@ namespace IxreNix.Tests.Services
     {
         private readonly DBManager _manager = new DBManager(TradingPartnerServiceTests.Settings);
         private readonly string _id = "T" + Guid.NewGuid().ToString("N").Substring(0, 20);
-        private readonly RealTime _service = (RealTime)FormatterServices.GetUninitializedObject(typeof(RealTime));
+        private readonly RealTime _service = Service();
 
-        public TransLogTests()
+        /// <summary>
+        /// The service object as WCF would build it, with the settings and logger its constructor sets.
+        /// </summary>
+        internal static RealTime Service()
         {
-            typeof(RealTime).GetField("_dbSettings", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_service, TradingPartnerServiceTests.Settings);
-            typeof(RealTime).GetField("_rtLogger", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_service, new RealTimeLogger(TradingPartnerServiceTests.Settings));
+            var service = (RealTime)FormatterServices.GetUninitializedObject(typeof(RealTime));
+            typeof(RealTime).GetField("_dbSettings", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(service, TradingPartnerServiceTests.Settings);
+            typeof(RealTime).GetField("_rtLogger", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(service, new RealTimeLogger(TradingPartnerServiceTests.Settings));
+            return service;
         }
 
         public void Dispose()
@@ -33,9 +38,20 @@ namespace IxreNix.Tests.Services
 
         private object Call(string name, params object[] arguments)
         {
+            return Call(_service, name, arguments);
+        }
+
+        /// <summary>
+        /// Calls a private member of the service; missing trailing arguments are null. Returns the
+        /// arguments, out values filled in, and the result last.
+        /// </summary>
+        internal static object[] Call(RealTime service, string name, params object[] arguments)
+        {
             var method = typeof(RealTime).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
             Array.Resize(ref arguments, method.GetParameters().Length);
-            method.Invoke(_service, arguments);
+            var result = method.Invoke(service, arguments);
+            Array.Resize(ref arguments, arguments.Length + 1);
+            arguments[arguments.Length - 1] = result;
             return arguments;
         }
 
@@ -51,7 +67,7 @@ namespace IxreNix.Tests.Services
             Assert.Equal(DateTime.Today, rows[0]["PROCESS_DATE"]);
             Assert.Equal("Time out", rows[0]["ErrorCode"]);
             var errors = (object[])Call("GetErrorsFromTransLog", _id, null, null);
-            Assert.Equal(new object[] { _id, "Time out", "Responder timed out after 30 seconds" }, errors);
+            Assert.Equal(new object[] { _id, "Time out", "Responder timed out after 30 seconds", true }, errors);
         }
     }
 }
