@@ -40,23 +40,33 @@ namespace IxreNix.Tests.Server
         }
 
         /// <summary>
-        /// ConfigSettingsProvider keeps plain and encrypted values in RTConfig.xml's QLM element.
+        /// ConfigSettingsProvider creates a missing RTConfig.xml and keeps plain and encrypted
+        /// values in its QLM element; the installed file is put back afterwards.
         /// </summary>
         [Fact]
-        public void ConfigSettingsProviderKeepsValuesInTheQlmElement()
+        public void ConfigSettingsProviderCreatesTheFileAndKeepsValuesInTheQlmElement()
         {
-            var provider = new ConfigSettingsProvider();
-            provider["ServerTestValue"] = "42";
-            provider.SetEncryptedValue("ServerTestSecret", "key-123");
+            File.Move(ConfigFile, ConfigFile + ".kept");
+            try
+            {
+                var provider = new ConfigSettingsProvider();
+                provider["ServerTestValue"] = "42";
+                provider.SetEncryptedValue("ServerTestSecret", "key-123");
 
-            XElement qlm = XElement.Load(ConfigFile).Element("QLM");
-            Assert.Equal("42", qlm.Element("ServerTestValue").Value);
-            Assert.NotEqual("key-123", qlm.Element("ServerTestSecret").Value);
+                XElement qlm = XElement.Load(ConfigFile).Element("QLM");
+                Assert.Equal("42", qlm.Element("ServerTestValue").Value);
+                Assert.NotEqual("key-123", qlm.Element("ServerTestSecret").Value);
 
-            var reread = new ConfigSettingsProvider();
-            Assert.Equal(42, reread.IntegerValue("ServerTestValue"));
-            Assert.Equal("key-123", reread.GetEncryptedValue("ServerTestSecret"));
-            Assert.Equal("", reread.StringValue("ServerTestMissing"));
+                var reread = new ConfigSettingsProvider();
+                Assert.Equal(42, reread.IntegerValue("ServerTestValue"));
+                Assert.Equal("key-123", reread.GetEncryptedValue("ServerTestSecret"));
+                Assert.Equal("", reread.StringValue("ServerTestMissing"));
+            }
+            finally
+            {
+                File.Delete(ConfigFile);
+                File.Move(ConfigFile + ".kept", ConfigFile);
+            }
         }
     }
 }
