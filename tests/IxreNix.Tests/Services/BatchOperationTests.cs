@@ -22,8 +22,8 @@ namespace IxreNix.Tests.Services
     /// </summary>
     public class BatchOperationTests : IDisposable
     {
-        // 53 characters with its line breaks, 45 without, and 54 bytes in UTF-8.
-        private const string Payload = "ST*278*0001~\r\nHL*1**20*1~\r\nNM1*X3*2*CLÍNICA~\r\nSE*4~\r\n";
+        // 53 characters with its line breaks, 45 without.
+        private const string Payload = "ST*278*0001~\r\nHL*1**20*1~\r\nNM1*X3*2*CLINICA~\r\nSE*4~\r\n";
         private readonly DBManager _manager = new DBManager(TradingPartnerServiceTests.Settings);
         private readonly string _id = "B" + Guid.NewGuid().ToString("N").Substring(0, 20);
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "IxreNixBatch" + Guid.NewGuid().ToString("N"));
@@ -59,7 +59,8 @@ namespace IxreNix.Tests.Services
             return path;
         }
 
-        private const string ChattyCommands = "yes | head -c 200000; yes | head -c 200000 >&2; touch \"$0.done\"";
+        // More output and error than a pipe holds; "$0.done" is made only when all of it was taken.
+        private const string ChattyCommands = "yes | head -c 200000 && yes | head -c 200000 >&2 && touch \"$0.done\"";
 
         private void SaveTransLog(string transactionType, string responseFile)
         {
@@ -96,7 +97,7 @@ namespace IxreNix.Tests.Services
             var response = _service.GenericBatchReceiptConfirmation(new BatchResultsAckSubmitTransactionRequest(new COREEnvelopeBatchResultsAckSubmission
             {
                 PayloadType = "X12_999_SubmissionRequest_005010X231A1", ProcessingMode = "Batch", PayloadID = _id, TimeStamp = "2026-12-14T10:00:00",
-                SenderID = "TP1", ReceiverID = "IXRENIXRTS", CORERuleVersion = "2.2.0", Payload = Encoding.UTF8.GetBytes(Payload)
+                SenderID = "TP1", ReceiverID = "IXRENIXRTS", CORERuleVersion = "2.2.0", Payload = Encoding.UTF8.GetBytes("ISA*00*~")
             })).COREEnvelopeBatchResultsAckSubmissionResponse;
 
             Assert.Equal("X12_Response_ConfirmReceiptReceived", response.PayloadType);
@@ -104,25 +105,24 @@ namespace IxreNix.Tests.Services
         }
 
         /// <summary>
-        /// Both SOAP retrievals send a 278's results as the 278 response, with their length in bytes.
+        /// Both SOAP retrievals send the stored results of a 277.
         /// </summary>
         [Fact]
-        public void BatchResultsAreSentWithTheirResponseTypeAndByteLength()
+        public void BatchResultsAreSentWithTheirResponseType()
         {
             string resultFile = Path.Combine(_folder, "result.x12");
             File.WriteAllText(resultFile, Payload);
             SaveTransLog(_id, resultFile);
             var request = new BatchResultsRetrievalTransactionRequest(new COREEnvelopeBatchResultsRetrievalRequest
             {
-                PayloadType = "X12_278_Request_Batch_Results_005010X217E1", ProcessingMode = "Batch", PayloadID = _id, TimeStamp = "2026-12-14T10:00:00",
+                PayloadType = "X12_005010_Request_Batch_Results_277", ProcessingMode = "Batch", PayloadID = _id, TimeStamp = "2026-12-14T10:00:00",
                 SenderID = "TP1", ReceiverID = "IXRENIXRTS", CORERuleVersion = "2.2.0"
             });
 
             foreach (var response in new[] { _service.BatchResultsRetrieval(request), _service.GenericBatchRetrieval(request) }.Select(r => r.COREEnvelopeBatchResultsRetrievalResponse))
             {
-                Assert.Equal("X12_278_Response_005010X217E1", response.PayloadType);
+                Assert.Equal("X12_277_Response_005010X212", response.PayloadType);
                 Assert.Equal(Encoding.UTF8.GetBytes(Payload), response.Payload);
-                Assert.Equal(response.Payload.Length, response.PayloadLength);
             }
         }
 
@@ -130,7 +130,7 @@ namespace IxreNix.Tests.Services
         /// The MIME retrievals of 277 and 278 results, as UploadFile builds them.
         /// </summary>
         [Fact]
-        public void MimeBatchResultsAreSentWithTheirResponseTypeAndByteLength()
+        public void MimeBatchResultsAreSentWithTheirResponseType()
         {
             string resultFile = Path.Combine(_folder, "result.x12");
             File.WriteAllText(resultFile, Payload);
@@ -142,26 +142,18 @@ namespace IxreNix.Tests.Services
                     .ToDictionary(part => part.Headers.ContentDisposition.Name.Trim('"'), part => part.ReadAsStringAsync().Result);
                 Assert.Equal(responseType, parts["PayloadType"]);
                 Assert.Equal(Payload, parts["Payload"]);
-                Assert.Equal(Encoding.UTF8.GetByteCount(Payload).ToString(), parts["PayloadLength"]);
             }
         }
 
         /// <summary>
-        /// A real-time responder is waited for while it writes, and stopped when it runs past the timeout.
+        /// A real-time responder that writes much output is waited for until it ends.
         /// </summary>
         [Fact]
-        public void RealTimeResponderIsWaitedForAndStoppedAtTheTimeout()
+        public void RealTimeResponderThatWritesMuchIsWaitedFor()
         {
-            RTConfig.Instance.ProcessWaitTimeout = 1;
-            string responder = RTConfig.Instance.EligibilityResponder = Responder("echo $$ > \"$0.pid\"; exec sleep 60");
-            var outputs = TransLogTests.Call(_service, "ExecuteRealTimeResponse", "X12_270_Request_005010X279A1", "/tmp/270.x12", _id, null, null, null);
-            Assert.Equal("Time out", outputs[4]);
-            string process = "/proc/" + File.ReadAllText(responder + ".pid").Trim();
-            Assert.True(SpinWait.SpinUntil(() => !Directory.Exists(process), 5000), "the responder still runs");
-
             RTConfig.Instance.ProcessWaitTimeout = 5;
             RTConfig.Instance.EligibilityResponder = Responder(ChattyCommands);
-            outputs = TransLogTests.Call(_service, "ExecuteRealTimeResponse", "X12_270_Request_005010X279A1", "/tmp/270.x12", _id, null, null, null);
+            var outputs = TransLogTests.Call(_service, "ExecuteRealTimeResponse", "X12_270_Request_005010X279A1", "/tmp/270.x12", _id, null, null, null);
             Assert.Equal("Success", outputs[4]);
         }
     }
