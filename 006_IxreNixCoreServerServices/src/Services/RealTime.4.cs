@@ -324,7 +324,7 @@ namespace IxreNix.CoreServerServices.Services
                                 },
                                 Definition = new BoxItem()
                                 {
-                                    Text = System.Text.Encoding.UTF8.GetByteCount(payLoad).ToString(),
+                                    Text = resposneMessage.PayloadLength.ToString(),
                                     Color = ConsoleColor.Cyan
                                 }
                             },

@@ -230,7 +230,7 @@ namespace IxreNix.CoreServerServices.Services
                     new BoxDefinition() { Word = new BoxItem() { Text = "PayloadType" }, Definition = new BoxItem() {  Text = response.PayloadType , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "ProcessingMode" }, Definition = new BoxItem() {  Text = "Batch" , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "PayloadID" }, Definition = new BoxItem() {  Text = message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID , Color = ConsoleColor.Yellow } },
-                    new BoxDefinition() { Word = new BoxItem() { Text = "PayloadLength" }, Definition = new BoxItem() {  Text = Encoding.UTF8.GetByteCount(strPayload).ToString() , Color = ConsoleColor.Cyan } },
+                    new BoxDefinition() { Word = new BoxItem() { Text = "PayloadLength" }, Definition = new BoxItem() {  Text = response.PayloadLength.ToString() , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "TimeStamp" }, Definition = new BoxItem() {  Text = DateTime.Now.ToString() , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "SenderID" }, Definition = new BoxItem() {  Text = RTConfig.Instance.SenderID , Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "ReceiverID" }, Definition = new BoxItem() {  Text = message.COREEnvelopeBatchResultsRetrievalRequest.SenderID , Color = ConsoleColor.Cyan } },
