@@ -20,16 +20,16 @@ CREATE USER IF NOT EXISTS 'ixrenix'@'127.0.0.1' IDENTIFIED BY 'ixrenix';
 GRANT ALL ON ixrenix.* TO 'ixrenix'@'localhost';
 GRANT ALL ON ixrenix.* TO 'ixrenix'@'127.0.0.1';
 SQL
-if [ -f 008_IxreNixDAL/Schema/schema.sql ]; then
-  mariadb ixrenix < 008_IxreNixDAL/Schema/schema.sql
+if [ -f IxreNix.DAL/Schema/schema.sql ]; then
+  mariadb ixrenix < IxreNix.DAL/Schema/schema.sql
 fi
 
 # Mono's CommonApplicationData is /usr/share.
 config_dir="/usr/share/IxreNix/HIPAA RealTime Server Admin/Configuration"
 mkdir -p "$config_dir" "/usr/share/IxreNix/HIPAA RealTime Server Admin/Logs"
 # A copy already there is kept (it holds the licence state) unless the shipped file is newer.
-if [ ! -s "$config_dir/RTConfig.xml" ] || [ 005_ZalmeTorCoreServerHosts/RTConfig.xml -nt "$config_dir/RTConfig.xml" ]; then
-  cp 005_ZalmeTorCoreServerHosts/RTConfig.xml "$config_dir/RTConfig.xml"
+if [ ! -s "$config_dir/RTConfig.xml" ] || [ IxreNix.CoreServerHosts/RTConfig.xml -nt "$config_dir/RTConfig.xml" ]; then
+  cp IxreNix.CoreServerHosts/RTConfig.xml "$config_dir/RTConfig.xml"
 fi
 # The inbox, processed and outbox folders that the shipped RTConfig.xml names.
 mkdir -p /var/lib/IxreNix/RealTime/Inbox /var/lib/IxreNix/RealTime/Processed /var/lib/IxreNix/RealTime/Outbox
