@@ -138,43 +138,43 @@ namespace IxreNix.Common.Regitries {
 		/// so element 0 lands in Field(1).
 		/// </summary>
 		public DynamicArray GetFieldInArray(string regKey) {
-			var ar = new DynamicArray();
-			if (!Exists(regKey)) return ar;
+			var fields = new DynamicArray();
+			if (!Exists(regKey)) return fields;
 
 			if (this[regKey] != null) {
-				string[] strVal;
+				string[] values;
 				if (this[regKey] as JArray != null) {
-					strVal = (this[regKey] as JArray).ToObject<string[]>();
+					values = (this[regKey] as JArray).ToObject<string[]>();
 				}
 				else {
-					strVal = (string[])this[regKey];
+					values = (string[])this[regKey];
 				}
-				for (int i = 0; i < strVal.Length; i++) {
-					ar.Field(i + 1).StringValue = strVal[i];
+				for (int i = 0; i < values.Length; i++) {
+					fields.Field(i + 1).StringValue = values[i];
 				}
 			}
-			return ar;
+			return fields;
 		}
 
 		/// <summary>
 		/// Unregistered keys are ignored silently. Empty fields are stored as a single space, so
 		/// {"A","",""} is saved as {"A"," "," "} and the field positions survive.
 		/// </summary>
-		public void SetFieldInArray(string regKey, DynamicArray ar) {
+		public void SetFieldInArray(string regKey, DynamicArray fields) {
 			if (!Exists(regKey)) return;
-			string[] resultAr = new string[ar.Count()];
-			for (int i = 1; i <= ar.Count(); i++) {
-				resultAr[i - 1] = (string)ar.Field(i);
-				if (String.IsNullOrEmpty(resultAr[i - 1])) {
-					resultAr[i - 1] = " ";
+			string[] values = new string[fields.Count()];
+			for (int i = 1; i <= fields.Count(); i++) {
+				values[i - 1] = (string)fields.Field(i);
+				if (String.IsNullOrEmpty(values[i - 1])) {
+					values[i - 1] = " ";
 				}
 			}
-			this[regKey] = resultAr;
+			this[regKey] = values;
 		}
 
-		public void SetFieldInArray(string regKey, string str) {
+		public void SetFieldInArray(string regKey, string value) {
 			if (!Exists(regKey)) return;
-			this[regKey] = str;
+			this[regKey] = value;
 		}
 		
 		public bool IsNullOrEmpty(string regKey) {
