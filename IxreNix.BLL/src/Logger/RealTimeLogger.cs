@@ -155,9 +155,7 @@ namespace IxreNix.BLL.Logger
                 query += " OFFSET " + skip + " ROWS FETCH NEXT " + take + " ROWS ONLY" ;
             }
 
-            var dt = dbManager.GetDataTable(query, CommandType.Text, parameters.ToArray());
-
-            return dt;
+            return dbManager.GetDataTable(query, CommandType.Text, parameters.ToArray());
         }
 
         public string SearchSendLogHtml(string payloadId,
