@@ -348,13 +348,13 @@ namespace IxreNix.BLL.Logger
             {
                 while (rdr.Read())
                 {
-                    string logTextHtml = rdr["ERROR_MESSAGE"].ToString();
+                    string errorMessage = rdr["ERROR_MESSAGE"].ToString();
 
-                    if (!string.IsNullOrEmpty(logTextHtml))
+                    if (!string.IsNullOrEmpty(errorMessage))
                     {
                         html += string.Format("<tr><td>{0}</td><td>{1}</td></tr>",
                                                     HtmlEncode(rdr["ID"]),
-                                                   HtmlEncode(logTextHtml)
+                                                   HtmlEncode(errorMessage)
                                              );
                     }
                 }
