@@ -433,9 +433,9 @@ namespace IxreNix.BLL.Logger
                         {
                             jsonRowHtml += "<tr><td colspan='2'><h2 style ='color=red;'>" + HtmlEncode(logRow.Title) + "</h2></td></tr>";
                         }
-                        foreach (var str in logRow.Strings)
+                        foreach (var line in logRow.Strings)
                         {
-                            jsonRowHtml += "<tr><td style ='color=red;'>" + HtmlEncode(str) + "</td></tr>";
+                            jsonRowHtml += "<tr><td style ='color=red;'>" + HtmlEncode(line) + "</td></tr>";
                         }
 
                         jsonRowHtml += "</table>";
@@ -480,9 +480,9 @@ namespace IxreNix.BLL.Logger
                         {
                             jsonRowHtml += "<tr><td colspan='2'><h2 style ='color=cyan;'>" + HtmlEncode(logRow.Title) + "</h2></td></tr>";
                         }
-                        foreach (var str in logRow.Strings)
+                        foreach (var line in logRow.Strings)
                         {
-                            jsonRowHtml += "<tr><td style ='color=cyan;'>" + HtmlEncode(str) + "</td></tr>";
+                            jsonRowHtml += "<tr><td style ='color=cyan;'>" + HtmlEncode(line) + "</td></tr>";
                         }
 
                         jsonRowHtml += "</table>";
@@ -613,9 +613,9 @@ namespace IxreNix.BLL.Logger
                         {
                             jsonRowHtml += "<tr><td colspan='2'><h2 style ='color=green;'>" + HtmlEncode(logRow.Title) + "</h2></td></tr>";
                         }
-                        foreach (var str in logRow.Strings)
+                        foreach (var line in logRow.Strings)
                         {
-                            jsonRowHtml += "<tr><td style ='color=green;'>" + HtmlEncode(str) + "</td></tr>";
+                            jsonRowHtml += "<tr><td style ='color=green;'>" + HtmlEncode(line) + "</td></tr>";
                         }
 
                         jsonRowHtml += "</table>";
@@ -660,9 +660,9 @@ namespace IxreNix.BLL.Logger
                         {
                             jsonRowHtml += "<tr><td colspan='2'><h2 style ='color=yellow;'>" + HtmlEncode(logRow.Title) + "</h2></td></tr>";
                         }
-                        foreach (var str in logRow.Strings)
+                        foreach (var line in logRow.Strings)
                         {
-                            jsonRowHtml += "<tr><td style ='color=yellow;'>" + HtmlEncode(str) + "</td></tr>";
+                            jsonRowHtml += "<tr><td style ='color=yellow;'>" + HtmlEncode(line) + "</td></tr>";
                         }
 
                         jsonRowHtml += "</table>";
