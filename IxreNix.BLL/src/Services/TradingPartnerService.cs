@@ -58,8 +58,8 @@ namespace IxreNix.BLL.Services
         /// </summary>
         public bool DoesUserExistForOtherTradingPartners(List<string> excludedTradingPartnerIds, string coreUserName)
         {
-            bool bResult = true;
-            string strExcluded = "";
+            bool userExists = true;
+            string exclusions = "";
             var parameters = new List<IDbDataParameter>();
             if (excludedTradingPartnerIds?.Count > 0)
             {
@@ -69,7 +69,7 @@ namespace IxreNix.BLL.Services
                     // Each ID gets its own numbered parameter, so two IDs give "TradingPartnerId
                     // <> @ExcludedId0 AND TradingPartnerId <> @ExcludedId1 AND ", and the trailing
                     // AND joins onto the CoreUser condition.
-                    strExcluded += $" TradingPartnerId <> @ExcludedId{index} AND ";
+                    exclusions += $" TradingPartnerId <> @ExcludedId{index} AND ";
                     // Null IDs become empty strings, so the condition still compares against a
                     // value.
                     parameters.Add(_dbManager.CreateParameter("ExcludedId" + index, tradingPartnerId ?? "", DbType.String));
@@ -78,23 +78,23 @@ namespace IxreNix.BLL.Services
             } else // if we don't have any excluded trading partner - don't consider an error
             {
                 // Returns before any query, so no database lookup is made without exclusions.
-                return bResult;
+                return userExists;
             }
 
             try
             {
-                string query = @"SELECT Count(TradingPartnerID) FROM TradingPartner WHERE " + strExcluded + " CoreUser = @CoreUser";
+                string query = @"SELECT Count(TradingPartnerID) FROM TradingPartner WHERE " + exclusions + " CoreUser = @CoreUser";
                 parameters.Add(_dbManager.CreateParameter("CoreUser", coreUserName ?? "", DbType.String));
                 // The scalar count is turned into text and parsed; a null scalar would throw here
                 // and fall into the catch, which returns true.
-                bResult = int.Parse(_dbManager.GetScalarValue(query, CommandType.Text, parameters.ToArray()).ToString()) > 0;
-                return bResult;
+                userExists = int.Parse(_dbManager.GetScalarValue(query, CommandType.Text, parameters.ToArray()).ToString()) > 0;
+                return userExists;
             }
             catch (System.Exception ex)
             {
                 ReportError(ex);
-                // bResult is still true here, so a failed lookup reports the user as existing.
-                return bResult;
+                // userExists is still true here, so a failed lookup reports the user as existing.
+                return userExists;
             }
         }
 
