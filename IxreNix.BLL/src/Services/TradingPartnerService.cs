@@ -172,10 +172,10 @@ namespace IxreNix.BLL.Services
                 // Every parameter becomes "Name=@Name" in the SET list, so parameter names must
                 // match column names exactly. TradingPartnerID is set to its own value and also
                 // used in WHERE.
-                string strUpdate = @"UPDATE TradingPartner SET " + string.Join(", ",
+                string query = @"UPDATE TradingPartner SET " + string.Join(", ",
                                     parameters.Select(x => x.ParameterName + "=@" + x.ParameterName)
                                     ) + " WHERE TradingPartnerID = @TradingPartnerID";
-                _dbManager.Update(strUpdate, CommandType.Text, parameters.ToArray());
+                _dbManager.Update(query, CommandType.Text, parameters.ToArray());
             }
             catch (System.Exception ex)
             {
