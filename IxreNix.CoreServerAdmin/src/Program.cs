@@ -17,7 +17,7 @@ namespace IxreNix.CoreServerAdmin
         static void Main()
         {
             //Eliminate running several copies of the application
-            Mutex mtx = new Mutex(true, "HIPAARealTimeServerAdmin", out bool ret);
+            Mutex mtx = new Mutex(true, "HIPAARealTimeServerAdmin", out bool createdNew);
             // Mono keeps a named mutex inside its process, so a lock on a file of the same name tells
             // a second launch there too.
             FileStream lockFile = new FileStream(Path.Combine(Path.GetTempPath(), "HIPAARealTimeServerAdmin.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
@@ -25,10 +25,10 @@ namespace IxreNix.CoreServerAdmin
             // until this process disposes it.
             try
             {
-                try { lockFile.Lock(0, 1); } catch (IOException) { ret = false; }
+                try { lockFile.Lock(0, 1); } catch (IOException) { createdNew = false; }
                 // False means another process created the named mutex first, so this copy only
                 // warns and exits.
-                if (!ret)
+                if (!createdNew)
                 {
                     HIPAAMessageBox.ShowWarning(String.Format("Another instance of HIPAA RealTime Server Admin is already running."));
                     return;
