@@ -37,15 +37,15 @@ namespace IxreNix.CoreServerAdmin.Forms {
         }
 
         private void CmdLogRead_Click(System.Object sender, EventArgs e) {
-            string LogFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\IxreNix\HIPAA RealTime Server Admin\Logs\";
+            string logFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\IxreNix\HIPAA RealTime Server Admin\Logs\";
             // Only the date part of the picker is used, so the time of day never changes the file
             // name.
-            var sFile = LogFilePath + "Log." + this.dpLogDate.Value.ToString("yyyy-MM-dd") + ".log";
-            if (File.Exists(sFile)) {
+            var logFile = logFolder + "Log." + this.dpLogDate.Value.ToString("yyyy-MM-dd") + ".log";
+            if (File.Exists(logFile)) {
                 try {
                     // ReadWrite sharing lets the log open while the service still holds it open
                     // for writing.
-                    using (FileStream fs = new FileStream(sFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
+                    using (FileStream fs = new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                         this.RichTextBox1.LoadFile(fs, RichTextBoxStreamType.PlainText);
                     }
                 } catch (Exception ex) {
