@@ -68,7 +68,7 @@ namespace IxreNix.CoreServerAdmin.Forms {
             }
         }
 
-        private void DateTimePicker1_ValueChanged(System.Object sender, EventArgs e) {
+        private void DpLogDate_ValueChanged(System.Object sender, EventArgs e) {
             // The box is cleared so the text never belongs to a different date; nothing loads
             // until Get Log.
             this.RichTextBox1.Text = "";
@@ -118,7 +118,7 @@ namespace IxreNix.CoreServerAdmin.Forms {
             this.dpLogDate.Name = "dpLogDate";
             this.dpLogDate.Size = new System.Drawing.Size(232, 22);
             this.dpLogDate.TabIndex = 8;
-            this.dpLogDate.ValueChanged += DateTimePicker1_ValueChanged;
+            this.dpLogDate.ValueChanged += DpLogDate_ValueChanged;
 
             this.cmdHelp.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             this.cmdHelp.BackColor = System.Drawing.SystemColors.Control;
