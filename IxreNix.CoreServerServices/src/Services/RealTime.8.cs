@@ -22,8 +22,6 @@ namespace IxreNix.CoreServerServices.Services
     {
         public BatchSubmitTransactionResponse GenericBatchSubmission(BatchSubmitTransactionRequest message)
         {
-            BatchSubmitTransactionResponse batchResponse;
-
             try
             {
                 SaveToTransLog(message.COREEnvelopeBatchSubmission.PayloadID, message.COREEnvelopeBatchSubmission.PayloadID,
@@ -186,9 +184,7 @@ namespace IxreNix.CoreServerServices.Services
                     response.ErrorCode = "EmptyPayload";
                     response.ErrorMessage = "Request can't process because payload is empty.";
 
-                    batchResponse = new BatchSubmitTransactionResponse(response);
-
-                    return batchResponse;
+                    return new BatchSubmitTransactionResponse(response);
                 }
 
                 _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchSubmission.PayloadID, "S",
@@ -386,9 +382,7 @@ namespace IxreNix.CoreServerServices.Services
                     ConsoleBox.SuccessBox(DateTime.Now.ToString("hh:mm:ss tt") + ": Response sent.",
                         false, "Success", 100, debugMode: RTConfig.Instance.DebugMode));
 
-                batchResponse = new BatchSubmitTransactionResponse(response);
-
-                return batchResponse;
+                return new BatchSubmitTransactionResponse(response);
             }
             catch(Exception ex)
             {
