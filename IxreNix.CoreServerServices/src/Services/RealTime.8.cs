@@ -461,18 +461,18 @@ namespace IxreNix.CoreServerServices.Services
             // a backslash or containing a quote is therefore passed without adjustment.
             filePath = "\"" + filePath + "\"";
 
-            var requestLink = "";
+            var arguments = "";
 
             // The parts are joined with commas and no spaces, for example
             // soap,"<path>","<id>",DebugMode:False. The quotes only keep any spaces inside a part
             // together, so the child receives the comma-separated parts in this order: mode, file
             // path, payload ID, debug flag.
-            requestLink = "soap," + filePath + "," + QuoteArgumentPart(payloadID) + "," +
+            arguments = "soap," + filePath + "," + QuoteArgumentPart(payloadID) + "," +
                           string.Format("DebugMode:{0}", RTConfig.Instance.DebugMode);
 
-            start.Arguments = requestLink;
+            start.Arguments = arguments;
 
-            _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.InformationBox("Call arguments: " + requestLink, false, "Information", 100, debugMode: RTConfig.Instance.DebugMode));
+            _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.InformationBox("Call arguments: " + arguments, false, "Information", 100, debugMode: RTConfig.Instance.DebugMode));
 
             Process process = null;
             exitCode = 1;
@@ -541,14 +541,14 @@ namespace IxreNix.CoreServerServices.Services
             // compatible with the same responder programs.
             filePath = "\"" + filePath + "\"";
 
-            var requestLink = "";
+            var arguments = "";
 
-            requestLink = "soap," + filePath + "," + QuoteArgumentPart(payloadID) + "," +
+            arguments = "soap," + filePath + "," + QuoteArgumentPart(payloadID) + "," +
                           string.Format("DebugMode:{0}", RTConfig.Instance.DebugMode);
 
-            start.Arguments = requestLink;
+            start.Arguments = arguments;
 
-            _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.InformationBox("Call arguments: " + requestLink, false, "Information", 100, debugMode: RTConfig.Instance.DebugMode));
+            _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.InformationBox("Call arguments: " + arguments, false, "Information", 100, debugMode: RTConfig.Instance.DebugMode));
 
             try
             {
