@@ -429,7 +429,7 @@ namespace IxreNix.CoreServerServices.Services
                         // The third argument is the part's file name, so ResultSource is written
                         // into the Payload part's Content-Disposition header. The CheckSum part
                         // just above is computed from the same payload string.
-                        multipartContent.Add(ByteArrayContentWithUsing(payload), "\"Payload\"", ResultSource);
+                        multipartContent.Add(Utf8ByteArrayContent(payload), "\"Payload\"", ResultSource);
                         multipartContent.Add(StringContentWithoutContentType(ErrorCode), "\"ErrorCode\"");
                         multipartContent.Add(StringContentWithoutContentType(ErrorMessage), "\"ErrorMessage\"");
 
@@ -618,7 +618,7 @@ namespace IxreNix.CoreServerServices.Services
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
                         multipartContent.Add(StringContentWithoutContentType("2.2.0"), "\"CORERuleVersion\"");
                         multipartContent.Add(StringContentWithoutContentType(GetHashString(payload)), "\"CheckSum\"");
-                        multipartContent.Add(ByteArrayContentWithUsing(payload), "\"Payload\"", ResultSource);
+                        multipartContent.Add(Utf8ByteArrayContent(payload), "\"Payload\"", ResultSource);
                         multipartContent.Add(StringContentWithoutContentType(ErrorCode), "\"ErrorCode\"");
                         multipartContent.Add(StringContentWithoutContentType(ErrorMessage), "\"ErrorMessage\"");
 
@@ -734,7 +734,7 @@ namespace IxreNix.CoreServerServices.Services
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
                         multipartContent.Add(StringContentWithoutContentType("2.2.0"), "\"CORERuleVersion\"");
                         multipartContent.Add(StringContentWithoutContentType(GetHashString(payload)), "\"CheckSum\"");
-                        multipartContent.Add(ByteArrayContentWithUsing(payload), "\"Payload\"", ResultSource);
+                        multipartContent.Add(Utf8ByteArrayContent(payload), "\"Payload\"", ResultSource);
                         multipartContent.Add(StringContentWithoutContentType(ErrorCode), "\"ErrorCode\"");
                         multipartContent.Add(StringContentWithoutContentType(ErrorMessage), "\"ErrorMessage\"");
 
@@ -851,7 +851,7 @@ namespace IxreNix.CoreServerServices.Services
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
                         multipartContent.Add(StringContentWithoutContentType("2.2.0"), "\"CORERuleVersion\"");
                         multipartContent.Add(StringContentWithoutContentType(GetHashString(payload)), "\"CheckSum\"");
-                        multipartContent.Add(ByteArrayContentWithUsing(payload), "\"Payload\"", ResultSource);
+                        multipartContent.Add(Utf8ByteArrayContent(payload), "\"Payload\"", ResultSource);
                         multipartContent.Add(StringContentWithoutContentType(ErrorCode), "\"ErrorCode\"");
                         multipartContent.Add(StringContentWithoutContentType(ErrorMessage), "\"ErrorMessage\"");
 
@@ -965,7 +965,7 @@ namespace IxreNix.CoreServerServices.Services
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
                         multipartContent.Add(StringContentWithoutContentType("2.2.0"), "\"CORERuleVersion\"");
                         multipartContent.Add(StringContentWithoutContentType(GetHashString(payload)), "\"CheckSum\"");
-                        multipartContent.Add(ByteArrayContentWithUsing(payload), "\"Payload\"", ResultSource);
+                        multipartContent.Add(Utf8ByteArrayContent(payload), "\"Payload\"", ResultSource);
                         multipartContent.Add(StringContentWithoutContentType(ErrorCode), "\"ErrorCode\"");
                         multipartContent.Add(StringContentWithoutContentType(ErrorMessage), "\"ErrorMessage\"");
 
@@ -1163,7 +1163,7 @@ namespace IxreNix.CoreServerServices.Services
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
                         multipartContent.Add(StringContentWithoutContentType("2.2.0"), "\"CORERuleVersion\"");
                         multipartContent.Add(StringContentWithoutContentType(GetHashString(payload)), "\"CheckSum\"");
-                        multipartContent.Add(ByteArrayContentWithUsing(payload), "\"Payload\"", ResultSource);
+                        multipartContent.Add(Utf8ByteArrayContent(payload), "\"Payload\"", ResultSource);
                         multipartContent.Add(StringContentWithoutContentType(ErrorCode), "\"ErrorCode\"");
                         multipartContent.Add(StringContentWithoutContentType(ErrorMessage), "\"ErrorMessage\"");
 
@@ -1371,7 +1371,7 @@ namespace IxreNix.CoreServerServices.Services
                         multipartContent.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
                         multipartContent.Add(StringContentWithoutContentType("2.2.0"), "\"CORERuleVersion\"");
                         multipartContent.Add(StringContentWithoutContentType(GetHashString(payload)), "\"CheckSum\"");
-                        multipartContent.Add(ByteArrayContentWithUsing(payload), "\"Payload\"", ResultSource);
+                        multipartContent.Add(Utf8ByteArrayContent(payload), "\"Payload\"", ResultSource);
                         multipartContent.Add(StringContentWithoutContentType(ErrorCode), "\"ErrorCode\"");
                         multipartContent.Add(StringContentWithoutContentType(ErrorMessage), "\"ErrorMessage\"");
 

@@ -478,7 +478,7 @@ namespace IxreNix.CoreServerServices.Services
 
                         if (!string.IsNullOrEmpty(FetchFileName))
                         {
-                            tempcontent.Add(ByteArrayContentWithUsing(FileEmpty ? _strFileLocation : _strPayloadRes), "\"Payload\"", FetchFileName);
+                            tempcontent.Add(Utf8ByteArrayContent(FileEmpty ? _strFileLocation : _strPayloadRes), "\"Payload\"", FetchFileName);
                         }
 
 

@@ -34,7 +34,7 @@ namespace IxreNix.CoreServerServices.Services
         /// Encodes the text as UTF-8 bytes. Unlike StringContent, ByteArrayContent adds no
         /// Content-Type header of its own.
         /// </summary>
-        private static ByteArrayContent ByteArrayContentWithUsing(string data)
+        private static ByteArrayContent Utf8ByteArrayContent(string data)
         {
             return new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(data));
         }
