@@ -42,8 +42,8 @@ namespace IxreNix.CoreServerServices.Services
                 string ErrorCode = "";
                 string ErrorMessage = "";
                 string ResultSource = "";
-                // payT holds only the console preview of the payload and is never sent.
-                string payT = "";
+                // payloadPreview holds only the console preview of the payload and is never sent.
+                string payloadPreview = "";
 
                 // payloadType is matched by exact, case-sensitive string comparison. A case that
                 // only breaks returns the multipart content with no parts and saves no real-time
@@ -433,18 +433,18 @@ namespace IxreNix.CoreServerServices.Services
                         multipartContent.Add(StringContentWithoutContentType(ErrorCode), "\"ErrorCode\"");
                         multipartContent.Add(StringContentWithoutContentType(ErrorMessage), "\"ErrorMessage\"");
 
-                        // The preview text payT feeds only the console log; the reply part already
+                        // The preview text payloadPreview feeds only the console log; the reply part already
                         // holds the full payload. IsNullOrWhiteSpace treats an all-whitespace
                         // payload as none, even though its nonzero length was sent above.
                         if (string.IsNullOrWhiteSpace(payload))
                         {
-                            payT = "There is no payload.";
+                            payloadPreview = "There is no payload.";
                         }
                         else if (payload.Length < (3 * 16))
                         {
                             // Under 48 characters (3 * 16) the payload is shown unchanged,
                             // including its whitespace and line breaks.
-                            payT = payload;
+                            payloadPreview = payload;
                         }
                         else
                         {
@@ -454,7 +454,7 @@ namespace IxreNix.CoreServerServices.Services
                             // stripped and the first 48 characters are kept with "..." appended.
                             // For a 100-character payload with no whitespace the box shows 48
                             // characters plus the dots, 51 in all.
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
+                            payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -518,17 +518,17 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "Payload" },
-                                    Definition = new BoxItem { Text = payT, Color = ConsoleColor.Yellow },
+                                    Definition = new BoxItem { Text = payloadPreview, Color = ConsoleColor.Yellow },
                                 },
                             }, ConsoleColor.DarkGray, ConsoleColor.White, 2, 2, RTConfig.Instance.DebugMode));
 
-                        // The full payload is printed only when payT equals this exact
+                        // The full payload is printed only when payloadPreview equals this exact
                         // placeholder, and only the ShowPayLoad branch above sets it. The two
                         // literals must stay identical; if one changes without the other, the full
                         // dump silently stops. Short, empty and whitespace-only payloads never
-                        // reach this box, because their payT is the payload itself or the
+                        // reach this box, because their payloadPreview is the payload itself or the
                         // no-payload text.
-                        if (payT == "See payload below...")
+                        if (payloadPreview == "See payload below...")
                         {
                             // The whole payload goes into a warning box sized to
                             // largestWindowWidth, not the fixed width of 100 used by the other
@@ -624,15 +624,15 @@ namespace IxreNix.CoreServerServices.Services
 
                         if (string.IsNullOrWhiteSpace(payload))
                         {
-                            payT = "There is no payload.";
+                            payloadPreview = "There is no payload.";
                         }
                         else if (payload.Length < (3 * 16))
                         {
-                            payT = payload;
+                            payloadPreview = payload;
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
+                            payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -696,11 +696,11 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "Payload" },
-                                    Definition = new BoxItem { Text =payT, Color = ConsoleColor.Yellow },
+                                    Definition = new BoxItem { Text =payloadPreview, Color = ConsoleColor.Yellow },
                                 },
                             }, ConsoleColor.DarkGray, ConsoleColor.White, 2, 2, RTConfig.Instance.DebugMode));
 
-                        if (payT == "See payload below...")
+                        if (payloadPreview == "See payload below...")
                         {
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.WarningBox(payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                         }
@@ -740,15 +740,15 @@ namespace IxreNix.CoreServerServices.Services
 
                         if (string.IsNullOrWhiteSpace(payload))
                         {
-                            payT = "There is no payload.";
+                            payloadPreview = "There is no payload.";
                         }
                         else if (payload.Length < (3 * 16))
                         {
-                            payT = payload;
+                            payloadPreview = payload;
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
+                            payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -812,11 +812,11 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "Payload" },
-                                    Definition = new BoxItem { Text = payT, Color = ConsoleColor.Yellow },
+                                    Definition = new BoxItem { Text = payloadPreview, Color = ConsoleColor.Yellow },
                                 },
                             }, ConsoleColor.DarkGray, ConsoleColor.White, 2, 2, RTConfig.Instance.DebugMode));
 
-                        if (payT == "See payload below...")
+                        if (payloadPreview == "See payload below...")
                         {
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.WarningBox(payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                         }
@@ -857,15 +857,15 @@ namespace IxreNix.CoreServerServices.Services
 
                         if (string.IsNullOrWhiteSpace(payload))
                         {
-                            payT = "There is no payload.";
+                            payloadPreview = "There is no payload.";
                         }
                         else if (payload.Length < (3 * 16))
                         {
-                            payT = payload;
+                            payloadPreview = payload;
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
+                            payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -929,11 +929,11 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "Payload" },
-                                    Definition = new BoxItem { Text = payT, Color = ConsoleColor.Yellow },
+                                    Definition = new BoxItem { Text = payloadPreview, Color = ConsoleColor.Yellow },
                                 },
                             }, ConsoleColor.DarkGray, ConsoleColor.White, 2, 2, RTConfig.Instance.DebugMode));
 
-                        if (payT == "See payload below...")
+                        if (payloadPreview == "See payload below...")
                         {
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.WarningBox(payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                         }
@@ -971,15 +971,15 @@ namespace IxreNix.CoreServerServices.Services
 
                         if (string.IsNullOrWhiteSpace(payload))
                         {
-                            payT = "There is no payload.";
+                            payloadPreview = "There is no payload.";
                         }
                         else if (payload.Length < (3 * 16))
                         {
-                            payT = payload;
+                            payloadPreview = payload;
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
+                            payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -1043,11 +1043,11 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "Payload" },
-                                    Definition = new BoxItem { Text = payT, Color = ConsoleColor.Yellow },
+                                    Definition = new BoxItem { Text = payloadPreview, Color = ConsoleColor.Yellow },
                                 },
                             }, ConsoleColor.DarkGray, ConsoleColor.White, 2, 2, RTConfig.Instance.DebugMode));
 
-                        if (payT == "See payload below...")
+                        if (payloadPreview == "See payload below...")
                         {
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.WarningBox(payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                         }
@@ -1169,15 +1169,15 @@ namespace IxreNix.CoreServerServices.Services
 
                         if (string.IsNullOrWhiteSpace(payload))
                         {
-                            payT = "There is no payload.";
+                            payloadPreview = "There is no payload.";
                         }
                         else if (payload.Length < (3 * 16))
                         {
-                            payT = payload;
+                            payloadPreview = payload;
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
+                            payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -1241,11 +1241,11 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "Payload" },
-                                    Definition = new BoxItem { Text = payT, Color = ConsoleColor.Yellow },
+                                    Definition = new BoxItem { Text = payloadPreview, Color = ConsoleColor.Yellow },
                                 },
                             }, ConsoleColor.DarkGray, ConsoleColor.White, 2, 2, RTConfig.Instance.DebugMode));
 
-                        if (payT == "See payload below...")
+                        if (payloadPreview == "See payload below...")
                         {
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.WarningBox(payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                         }
@@ -1381,15 +1381,15 @@ namespace IxreNix.CoreServerServices.Services
                         // or more are shortened or dumped in full depending on ShowPayLoad.
                         if (string.IsNullOrWhiteSpace(payload))
                         {
-                            payT = "There is no payload.";
+                            payloadPreview = "There is no payload.";
                         }
                         else if (payload.Length < (3 * 16))
                         {
-                            payT = payload;
+                            payloadPreview = payload;
                         }
                         else
                         {
-                            payT = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
+                            payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." : new string(payload.RemoveWhitespace().Take(3 * 16).ToArray()) + "...";
                         }
 
                         _rtLogger.SaveToRealTimeLog(payloadID, "S",
@@ -1453,11 +1453,11 @@ namespace IxreNix.CoreServerServices.Services
                                  new BoxDefinition
                                 {
                                     Word = new BoxItem { Text = "Payload" },
-                                    Definition = new BoxItem { Text = payT, Color = ConsoleColor.Yellow },
+                                    Definition = new BoxItem { Text = payloadPreview, Color = ConsoleColor.Yellow },
                                 },
                             }, ConsoleColor.DarkGray, ConsoleColor.White, 2, 2, RTConfig.Instance.DebugMode));
 
-                        if (payT == "See payload below...")
+                        if (payloadPreview == "See payload below...")
                         {
                             _rtLogger.SaveToRealTimeLog(payloadID, "S", ConsoleBox.WarningBox(payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                         }
