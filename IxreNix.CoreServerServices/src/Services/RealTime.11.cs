@@ -40,25 +40,25 @@ namespace IxreNix.CoreServerServices.Services
 
             // Each part is named with a quoted string, for example "\"PayloadID\"", so the
             // multipart form field name is sent in quotes.
-            response.Add((HttpContent)StringContentWithoutContentType("CoreEnvelopeError"), "\"PayloadType\"");
-            response.Add((HttpContent)StringContentWithoutContentType("Batch"), "\"ProcessingMode\"");
-            response.Add((HttpContent)StringContentWithoutContentType(payloadID), "\"PayloadID\"");
+            response.Add(StringContentWithoutContentType("CoreEnvelopeError"), "\"PayloadType\"");
+            response.Add(StringContentWithoutContentType("Batch"), "\"ProcessingMode\"");
+            response.Add(StringContentWithoutContentType(payloadID), "\"PayloadID\"");
             // PayloadLength is "0" and CheckSum and Payload are empty, because an envelope error
             // carries no payload.
-            response.Add((HttpContent)StringContentWithoutContentType("0"), "\"PayloadLength\"");
+            response.Add(StringContentWithoutContentType("0"), "\"PayloadLength\"");
             // The "s" format is sortable ISO 8601 local time without an offset, for example
             // 2024-01-01T09:30:00.
-            response.Add((HttpContent)StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
+            response.Add(StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
             // Sender and receiver are swapped. This service's configured SenderID goes out as
             // SenderID, and the original sender becomes ReceiverID, so the reply reaches whoever
             // sent the message.
-            response.Add((HttpContent)StringContentWithoutContentType(RTConfig.Instance.SenderID), "\"SenderID\"");
-            response.Add((HttpContent)StringContentWithoutContentType(senderID), "\"ReceiverID\"");
-            response.Add((HttpContent)StringContentWithoutContentType("2.2.0"), "\"CORERuleVersion\"");
-            response.Add((HttpContent)StringContentWithoutContentType(""), "\"CheckSum\"");
-            response.Add((HttpContent)StringContentWithoutContentType(""), "\"Payload\"");
-            response.Add((HttpContent)StringContentWithoutContentType("Sender"), "\"ErrorCode\"");
-            response.Add((HttpContent)StringContentWithoutContentType("Failed to connect to backend system IxreNix to process this message"), "\"ErrorMessage\"");
+            response.Add(StringContentWithoutContentType(RTConfig.Instance.SenderID), "\"SenderID\"");
+            response.Add(StringContentWithoutContentType(senderID), "\"ReceiverID\"");
+            response.Add(StringContentWithoutContentType("2.2.0"), "\"CORERuleVersion\"");
+            response.Add(StringContentWithoutContentType(""), "\"CheckSum\"");
+            response.Add(StringContentWithoutContentType(""), "\"Payload\"");
+            response.Add(StringContentWithoutContentType("Sender"), "\"ErrorCode\"");
+            response.Add(StringContentWithoutContentType("Failed to connect to backend system IxreNix to process this message"), "\"ErrorMessage\"");
 
             // The console/log box lists the PayloadType as the 999 response type and shows the
             // hash of an empty string as CheckSum. The wire response above instead sends
