@@ -297,7 +297,7 @@ namespace IxreNix.CoreServerServices.Services
             {
                 // A timeStamp that Convert.ToDateTime cannot parse throws FormatException. That
                 // sends control to the catch, so nothing is written and filePath is empty.
-                DateTime timeStamp1 = Convert.ToDateTime(timeStamp);
+                DateTime parsedTimeStamp = Convert.ToDateTime(timeStamp);
 
                 // Without a configured inbox nothing is written and filePath comes back empty.
                 // Callers treat an empty filePath as "no file on disk".
@@ -311,7 +311,7 @@ namespace IxreNix.CoreServerServices.Services
                 // The name has the form Inbox\sender_payload_yyyyMMddHHmmss.edi, for example
                 // "ACME_123_20240101093000.edi". Two payloads with the same sender, payload ID and
                 // second map to the same file, and File.WriteAllText overwrites the earlier one.
-                filePath = RTConfig.Instance.Inbox + "\\" + senderID + "_" + payloadID + "_" + timeStamp1.ToString("yyyyMMddHHmmss") + ".edi";
+                filePath = RTConfig.Instance.Inbox + "\\" + senderID + "_" + payloadID + "_" + parsedTimeStamp.ToString("yyyyMMddHHmmss") + ".edi";
                 filePath = Regex.Replace(filePath, @"[^\u0000-\u007F]", string.Empty);
 
                 // The inbox path gets the same non-ASCII stripping as filePath, so both sides of
