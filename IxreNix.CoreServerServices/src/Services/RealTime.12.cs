@@ -167,10 +167,10 @@ namespace IxreNix.CoreServerServices.Services
                         if (!IsCertificateAuth())
                         {
                             DBManager _dbHelper = new DBManager(_dbSettings);
-                            string myCoreUser = "SELECT * from TradingPartner WHERE CoreUser = @CoreUser";
+                            string coreUserQuery = "SELECT * from TradingPartner WHERE CoreUser = @CoreUser";
                             IDbDataParameter[] coreUserParameters = new IDbDataParameter[] { new SqlParameter("@CoreUser", (object)_username ?? DBNull.Value) };
                             {
-                                using (var reader = _dbHelper.GetDataReader(myCoreUser, System.Data.CommandType.Text, coreUserParameters, out IDbConnection conn))
+                                using (var reader = _dbHelper.GetDataReader(coreUserQuery, System.Data.CommandType.Text, coreUserParameters, out IDbConnection conn))
                                 using (conn)
                                 {
                                     if (reader.Read())
@@ -214,24 +214,24 @@ namespace IxreNix.CoreServerServices.Services
                         SaveToTransLog(_OriginalFileName, _PayloadID, _TradingPartnerID, "", "", null, null, "", "", null, null, null, null);
                     }
 
-                    string _strStatus = "";
+                    string responseType = "";
 
                     string _strErrCd = "";
                     string _strErrMsg = "";
-                    string _strPayloadType = "";
+                    string payloadPreview = "";
                     if (string.IsNullOrWhiteSpace(_payload))
                     {
-                        _strPayloadType = "There is no payload.";
+                        payloadPreview = "There is no payload.";
                     }
                     else
                     {
                         if (_payload.Length < 48)
                         {
-                            _strPayloadType = _payload;
+                            payloadPreview = _payload;
                         }
                         else
                         {
-                            _strPayloadType = RTConfig.Instance.ShowPayLoad ? "See payload below..." : string.Concat(new string(_payload.RemoveWhitespace().Take(48).ToArray()), "...");
+                            payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." : string.Concat(new string(_payload.RemoveWhitespace().Take(48).ToArray()), "...");
                         }
                     }
 
@@ -274,13 +274,13 @@ namespace IxreNix.CoreServerServices.Services
                             new BoxDefinition()
                             {
                                 Word = new BoxItem { Text = "Payload" },
-                                Definition = new BoxItem { Text = _strPayloadType, Color = ConsoleColor.Yellow }
+                                Definition = new BoxItem { Text = payloadPreview, Color = ConsoleColor.Yellow }
                             }
                         }, ConsoleColor.DarkGray, ConsoleColor.White, 2, 2,
                         RTConfig.Instance.DebugMode));
 
 
-                    if (_strPayloadType == "See payload below...")
+                    if (payloadPreview == "See payload below...")
                     {
                         _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.WarningBox(_payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                     }
@@ -368,7 +368,7 @@ namespace IxreNix.CoreServerServices.Services
                     if (_processingmode.ToLower() == "realtime")
                     {
                         _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.InformationBox(string.Concat("Processing ", _PayloadID, " in RealTime."), false, "Information", 100, RTConfig.Instance.DebugMode));
-                        ExecuteRealTimeResponse(_payloadtype, outFilePath, _PayloadID, out _strStatus, out _strErrCd, out _strErrMsg);
+                        ExecuteRealTimeResponse(_payloadtype, outFilePath, _PayloadID, out responseType, out _strErrCd, out _strErrMsg);
 
                         if (!string.IsNullOrWhiteSpace(_strErrCd) && _strErrCd != "Success")
                         {
@@ -448,7 +448,7 @@ namespace IxreNix.CoreServerServices.Services
 
                         MultipartFormDataContent tempcontent = new MultipartFormDataContent("---------------------------1wptsybwsw6d7-1aif3ghfom0wd1bdepe4e2zz8m"); //boundary
 
-                        string _strFileLocation = "";
+                        string ackPayload = "";
                         _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.InformationBox("Fetching Payload.", false, "Information", 100, RTConfig.Instance.DebugMode));
                         string _strPayloadRes = FetchResult(_PayloadID, out string FetchFileName, out _strErrCd, out _strErrMsg);
 
@@ -458,14 +458,14 @@ namespace IxreNix.CoreServerServices.Services
                         if (FileEmpty)
                         {
                             _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.ErrorBox("File processing unsuccessful. Fetching Ack.", false, "Error", 100, RTConfig.Instance.DebugMode));
-                            _strFileLocation = FetchAck(_PayloadID, out FetchFileName, out _strErrCd, out _strErrMsg);
+                            ackPayload = FetchAck(_PayloadID, out FetchFileName, out _strErrCd, out _strErrMsg);
                             _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.SuccessBox(string.Concat("Payload ", FetchFileName, " found."), false, "Success", 100, RTConfig.Instance.DebugMode));
                         }
                         else
                         {
                             _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.SuccessBox(string.Concat("Payload ", FetchFileName, " found"), false, "Success", 100, RTConfig.Instance.DebugMode));
                         }
-                        tempcontent.Add(StringContentWithoutContentType(_strStatus), "\"PayloadType\"");
+                        tempcontent.Add(StringContentWithoutContentType(responseType), "\"PayloadType\"");
                         tempcontent.Add(StringContentWithoutContentType("RealTime"), "\"ProcessingMode\"");
                         tempcontent.Add(StringContentWithoutContentType(_PayloadID), "\"PayloadID\"");
                         tempcontent.Add(StringContentWithoutContentType(DateTime.Now.ToString("s")), "\"TimeStamp\"");
@@ -478,7 +478,7 @@ namespace IxreNix.CoreServerServices.Services
 
                         if (!string.IsNullOrEmpty(FetchFileName))
                         {
-                            tempcontent.Add(Utf8ByteArrayContent(FileEmpty ? _strFileLocation : _strPayloadRes), "\"Payload\"", FetchFileName);
+                            tempcontent.Add(Utf8ByteArrayContent(FileEmpty ? ackPayload : _strPayloadRes), "\"Payload\"", FetchFileName);
                         }
 
 
@@ -486,7 +486,7 @@ namespace IxreNix.CoreServerServices.Services
                             new BoxDefinition()
                             {
                                 Word = new BoxItem { Text = "PayloadType" },
-                                Definition = new BoxItem { Text = _strStatus, Color = ConsoleColor.Cyan }
+                                Definition = new BoxItem { Text = responseType, Color = ConsoleColor.Cyan }
                             },
                             new BoxDefinition()
                             {
@@ -531,14 +531,14 @@ namespace IxreNix.CoreServerServices.Services
                             new BoxDefinition()
                             {
                                 Word = new BoxItem { Text = "Payload" },
-                                Definition = new BoxItem { Text = _strPayloadType, Color = ConsoleColor.Yellow }
+                                Definition = new BoxItem { Text = payloadPreview, Color = ConsoleColor.Yellow }
                             }
                         }, ConsoleColor.DarkGray, ConsoleColor.White, 2, 2,
                         RTConfig.Instance.DebugMode));
 
-                        if (_strPayloadType == "See payload below...")
+                        if (payloadPreview == "See payload below...")
                         {
-                            _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.WarningBox(FileEmpty ? _strFileLocation : _strPayloadRes, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
+                            _rtLogger.SaveToRealTimeLog(_PayloadID, "S", ConsoleBox.WarningBox(FileEmpty ? ackPayload : _strPayloadRes, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                         }
 
 
