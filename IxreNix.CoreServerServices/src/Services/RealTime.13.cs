@@ -46,14 +46,14 @@ namespace IxreNix.CoreServerServices.Services
             string CommandText;
             if (clientIdentity.AuthenticationType == "X509")
             {
-                var authContext = OperationContext.Current.ServiceSecurityContext?.AuthorizationContext?.ClaimSets?.FirstOrDefault(cs => cs is X509CertificateClaimSet) as X509CertificateClaimSet;
+                var certificateClaimSet = OperationContext.Current.ServiceSecurityContext?.AuthorizationContext?.ClaimSets?.FirstOrDefault(cs => cs is X509CertificateClaimSet) as X509CertificateClaimSet;
                 // With no certificate claim set or a blank thumbprint the method returns without
                 // setting the partner fields, so they keep whatever values they had.
-                if (authContext == null || String.IsNullOrWhiteSpace(authContext.X509Certificate?.Thumbprint))
+                if (certificateClaimSet == null || String.IsNullOrWhiteSpace(certificateClaimSet.X509Certificate?.Thumbprint))
                 {
                     return;
                 }
-                string SoapSSLCertificateValue = authContext.X509Certificate?.Thumbprint;
+                string SoapSSLCertificateValue = certificateClaimSet.X509Certificate?.Thumbprint;
                 // Quotes are doubled so a thumbprint containing an apostrophe stays inside the SQL
                 // string literal instead of ending it.
                 CommandText = $"SELECT TradingPartnerID, NAME  from TradingPartner WHERE SoapSSLCertificate = '{SoapSSLCertificateValue.Replace("'", "''")}'";
