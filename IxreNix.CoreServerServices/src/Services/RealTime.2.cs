@@ -36,42 +36,24 @@ namespace IxreNix.CoreServerServices.Services
             {
                 sw.Start();
 
-                var COREEnvelopeRealTimeRequest_ICN = message.COREEnvelopeRealTimeRequest.PayloadID;
-
-                var COREEnvelopeRealTimeRequest_TransactionID = message.COREEnvelopeRealTimeRequest.PayloadID;
-                var COREEnvelopeRealTimeRequest_Trading_partner_ID = "";
-                var COREEnvelopeRealTimeRequest_TraceNo = "";
-                var COREEnvelopeRealTimeRequest_Function = "";
-                var COREEnvelopeRealTimeRequest_StartDateTime = (DateTime?)(DateTime.Now);
-                var COREEnvelopeRealTimeRequest_StartDateTime_Time = (TimeSpan?)(DateTime.Now.TimeOfDay);
-                var COREEnvelopeRealTimeRequest_TimeZoneCode = "";
-                var COREEnvelopeRealTimeRequest_TimeZoneOffset = "";
-                var COREEnvelopeRealTimeRequest_xpiecesize = (long?)null;
-                var COREEnvelopeRealTimeRequest_xreceiveddate = (DateTime?)null;
-                var COREEnvelopeRealTimeRequest_xreceivedtime = (TimeSpan?)null;
-                var COREEnvelopeRealTimeRequest_filesize = (long?)null;
-                int? COREEnvelopeRealTimeRequest_Status = null;
-                var COREEnvelopeRealTimeRequest_Nack = (string)null;
-                var COREEnvelopeRealTimeRequest_ErrorMsg = (string)null;
-
-                SaveToTransLog(COREEnvelopeRealTimeRequest_ICN,
-                    COREEnvelopeRealTimeRequest_TransactionID,
-                    COREEnvelopeRealTimeRequest_Trading_partner_ID,
-                    COREEnvelopeRealTimeRequest_TraceNo,
-                    COREEnvelopeRealTimeRequest_Function,
-                    COREEnvelopeRealTimeRequest_StartDateTime,
-                    COREEnvelopeRealTimeRequest_StartDateTime_Time,
-                    COREEnvelopeRealTimeRequest_TimeZoneCode,
-                    COREEnvelopeRealTimeRequest_TimeZoneOffset,
-                    COREEnvelopeRealTimeRequest_xpiecesize,
-                    COREEnvelopeRealTimeRequest_xreceiveddate,
-                    COREEnvelopeRealTimeRequest_xreceivedtime,
-                    COREEnvelopeRealTimeRequest_filesize,
+                SaveToTransLog(message.COREEnvelopeRealTimeRequest.PayloadID,
+                    message.COREEnvelopeRealTimeRequest.PayloadID,
+                    "",
+                    "",
+                    "",
+                    DateTime.Now,
+                    DateTime.Now.TimeOfDay,
+                    "",
+                    "",
                     null,
                     null,
-                    COREEnvelopeRealTimeRequest_Status,
-                    COREEnvelopeRealTimeRequest_Nack,
-                    COREEnvelopeRealTimeRequest_ErrorMsg);
+                    null,
+                    null,
+                    null,
+                    null,
+                    null,
+                    null,
+                    null);
 
                 _rtLogger.SaveToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID,
                     "S",
@@ -417,8 +399,7 @@ namespace IxreNix.CoreServerServices.Services
                     _rtLogger.SaveToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID, "S", ConsoleBox.WarningBox(response.Payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                 }
 
-                var realTimeTransactionResponse = new RealTimeTransactionResponse(response);
-                return realTimeTransactionResponse;
+                return new RealTimeTransactionResponse(response);
             }
             catch (Exception ex)
             {
@@ -429,45 +410,26 @@ namespace IxreNix.CoreServerServices.Services
                 _rtLogger.SaveSummaryToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID, "S", ConsoleBox.ErrorBox("Responder returned error or timed out Error Message: " + ex.Message, false, "Error", 100, RTConfig.Instance.DebugMode));
                 
 
-                string COREEnvelopeRealTimeRequest_TransactionIDX, COREEnvelopeRealTimeRequest_payloadIDX;
-
                 // The error entry uses an empty string as the first key rather than the file-name
                 // key, so it is not tied to the inbox file entry written earlier.
-                COREEnvelopeRealTimeRequest_TransactionIDX = string.Empty;
-                COREEnvelopeRealTimeRequest_payloadIDX = message.COREEnvelopeRealTimeRequest.PayloadID;
-                var COREEnvelopeRealTimeRequest_Trading_partner_IDX = _TradingPartnerID;
-                var COREEnvelopeRealTimeRequest_TraceNoX = "";
-                var COREEnvelopeRealTimeRequest_FunctionX = "";
-                var COREEnvelopeRealTimeRequest_StartDateTimeX = (DateTime?)null;
-                var COREEnvelopeRealTimeRequest_StartDateTime_TimeX = (TimeSpan?)null;
-                var COREEnvelopeRealTimeRequest_TimeZoneCodeX = "";
-                var COREEnvelopeRealTimeRequest_TimeZoneOffsetX = "";
-                var COREEnvelopeRealTimeRequest_xpiecesizeX = (long?)null;
-                var COREEnvelopeRealTimeRequest_xreceiveddateX = (DateTime?)null;
-                var COREEnvelopeRealTimeRequest_xreceivedtimeX = (TimeSpan?)null;
-                var COREEnvelopeRealTimeRequest_filesizeX = (long?)null;
-                var COREEnvelopeRealTimeRequest_errorX = (int?)1;
-                var COREEnvelopeRealTimeRequest_errortypeX = "SERVER";
-                var COREEnvelopeRealTimeRequest_errormsgX = ex.Message;
-
-                SaveToTransLog(COREEnvelopeRealTimeRequest_TransactionIDX,
-                    COREEnvelopeRealTimeRequest_payloadIDX,
-                    COREEnvelopeRealTimeRequest_Trading_partner_IDX,
-                    COREEnvelopeRealTimeRequest_TraceNoX,
-                    COREEnvelopeRealTimeRequest_FunctionX,
-                    COREEnvelopeRealTimeRequest_StartDateTimeX,
-                    COREEnvelopeRealTimeRequest_StartDateTime_TimeX,
-                    COREEnvelopeRealTimeRequest_TimeZoneCodeX,
-                    COREEnvelopeRealTimeRequest_TimeZoneOffsetX,
-                    COREEnvelopeRealTimeRequest_xpiecesizeX,
-                    COREEnvelopeRealTimeRequest_xreceiveddateX,
-                    COREEnvelopeRealTimeRequest_xreceivedtimeX,
-                    COREEnvelopeRealTimeRequest_filesizeX,
+                SaveToTransLog(string.Empty,
+                    message.COREEnvelopeRealTimeRequest.PayloadID,
+                    _TradingPartnerID,
+                    "",
+                    "",
                     null,
                     null,
-                    COREEnvelopeRealTimeRequest_errorX,
-                    COREEnvelopeRealTimeRequest_errortypeX,
-                    COREEnvelopeRealTimeRequest_errormsgX);
+                    "",
+                    "",
+                    null,
+                    null,
+                    null,
+                    null,
+                    null,
+                    null,
+                    1,
+                    "SERVER",
+                    ex.Message);
 
                 _logger.Error(ex);
                 _logger.Info("CurrentCpuUsage: " + getCurrentCpuUsage() + ", AvailableRAM: " + getAvailableRAM());

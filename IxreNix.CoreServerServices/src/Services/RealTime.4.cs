@@ -469,9 +469,8 @@ namespace IxreNix.CoreServerServices.Services
 
                 // An empty message is passed as the first argument. The exception text goes in the
                 // last argument, with status 1 and source "SERVER".
-                string messageError = string.Empty;
                 SaveToTransLog(
-                    messageError,
+                    string.Empty,
                     message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID,
                     _TradingPartnerID,
                     "", "", null, null, "", "", null, null, null, null, null, null,
