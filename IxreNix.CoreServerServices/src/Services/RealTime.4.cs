@@ -168,7 +168,7 @@ namespace IxreNix.CoreServerServices.Services
                 // ErrorMessage FetchResult set.
                 payLoad = FetchResult(
                     message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID,
-                    out string ruid,
+                    out string resultFileName,
                     out string ErrorCode,
                     out string ErrorMessage);
 
@@ -180,13 +180,13 @@ namespace IxreNix.CoreServerServices.Services
                     _rtLogger.SaveToRealTimeLog(
                         message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID,
                         "S",
-                        ConsoleBox.SuccessBox("Fetched results Payload from " + ruid, false, "Success", 100, RTConfig.Instance.DebugMode)
+                        ConsoleBox.SuccessBox("Fetched results Payload from " + resultFileName, false, "Success", 100, RTConfig.Instance.DebugMode)
                     );
 
                     _rtLogger.SaveSummaryToRealTimeLog(
                         message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID,
                         "S",
-                        ConsoleBox.SuccessBox("Fetched results Payload from " + ruid, false, "Success", 100, RTConfig.Instance.DebugMode)
+                        ConsoleBox.SuccessBox("Fetched results Payload from " + resultFileName, false, "Success", 100, RTConfig.Instance.DebugMode)
                     );
                 }
                 else

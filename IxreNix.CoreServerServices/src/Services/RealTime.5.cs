@@ -59,7 +59,7 @@ namespace IxreNix.CoreServerServices.Services
                                         }, debugMode: Common.Models.RTConfig.Instance.DebugMode));
                 // Initialised to empty strings so the envelope and logs below never hold null when
                 // FetchAck leaves them empty.
-                string responseAck = "", errorCode = "", errorMessage = "", strUriFrom = "";
+                string responseAck = "", errorCode = "", errorMessage = "", ackFileName = "";
                 COREEnvelopeBatchSubmissionAckRetrievalResponse AckResponse = new COREEnvelopeBatchSubmissionAckRetrievalResponse();
                 // The comparison is exact and case-sensitive against the enum name, so a partner
                 // sending different casing falls through to the empty response.
@@ -68,13 +68,13 @@ namespace IxreNix.CoreServerServices.Services
                     
                     // An empty result is not treated as an error here; the envelope is still built
                     // and sent, carrying whatever errorCode and errorMessage FetchAck reported.
-                    responseAck = FetchAck(message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID, out strUriFrom, out errorCode, out errorMessage);
+                    responseAck = FetchAck(message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID, out ackFileName, out errorCode, out errorMessage);
                     if (!String.IsNullOrEmpty(responseAck))
                     {
                         _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID, "S",
-                            ConsoleTextBox.SuccessBox($"Fetched ack Payload from " + strUriFrom, debugMode: Common.Models.RTConfig.Instance.DebugMode));
+                            ConsoleTextBox.SuccessBox($"Fetched ack Payload from " + ackFileName, debugMode: Common.Models.RTConfig.Instance.DebugMode));
                         _rtLogger.SaveSummaryToRealTimeLog(message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID, "S",
-                            ConsoleTextBox.SuccessBox($"Fetched ack Payload from " + strUriFrom, debugMode: Common.Models.RTConfig.Instance.DebugMode));
+                            ConsoleTextBox.SuccessBox($"Fetched ack Payload from " + ackFileName, debugMode: Common.Models.RTConfig.Instance.DebugMode));
                     }
                     else
                     {

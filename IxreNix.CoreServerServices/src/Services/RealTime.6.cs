@@ -120,7 +120,7 @@ namespace IxreNix.CoreServerServices.Services
 
                 String strPayload = "";
 
-                string xmlResults;
+                string resultFileName;
                 string errorMessage;
                 string errorCode;
                 // Writes the trans-log entry before anything else, with every detail blank or
@@ -143,15 +143,15 @@ namespace IxreNix.CoreServerServices.Services
 
                 _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID, "S", ConsoleBox.InformationBox("Fetching response.", debugMode: RTConfig.Instance.DebugMode));
 
-                // xmlResults is only used in the success log line. errorCode and errorMessage are
+                // resultFileName is only used in the success log line. errorCode and errorMessage are
                 // copied into the envelope unchanged.
-                strPayload = FetchResult(message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID, out xmlResults, out errorCode, out errorMessage);
+                strPayload = FetchResult(message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID, out resultFileName, out errorCode, out errorMessage);
 
                 // An empty payload is logged as a failure but does not stop processing. The
                 // envelope is still built with a zero length and the checksum of an empty string.
                 if (!String.IsNullOrEmpty(strPayload))
                 {
-                    _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID, "S", ConsoleBox.SuccessBox($"Fetched results Payload from {xmlResults}", debugMode: RTConfig.Instance.DebugMode));
+                    _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID, "S", ConsoleBox.SuccessBox($"Fetched results Payload from {resultFileName}", debugMode: RTConfig.Instance.DebugMode));
                 }
                 else
                 {
