@@ -441,9 +441,9 @@ namespace IxreNix.CoreServerServices.Services
             {
                 // Runs on every exit. The elapsed time covers the whole call, including logging.
                 sw.Stop();
-                var timeSpan = sw.Elapsed.TotalSeconds;
-                _rtLogger.SaveToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID, "S", ConsoleBox.SuccessBox($"{DateTime.Now:hh:mm:ss tt}: Response sent and Time taken {timeSpan} seconds", false, "Success", 100, RTConfig.Instance.DebugMode));
-                _rtLogger.SaveSummaryToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID, "S", ConsoleBox.SuccessBox($"{DateTime.Now:hh:mm:ss tt}: Response sent and Time taken {timeSpan} seconds", false, "Success", 100, RTConfig.Instance.DebugMode));
+                var elapsedSeconds = sw.Elapsed.TotalSeconds;
+                _rtLogger.SaveToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID, "S", ConsoleBox.SuccessBox($"{DateTime.Now:hh:mm:ss tt}: Response sent and Time taken {elapsedSeconds} seconds", false, "Success", 100, RTConfig.Instance.DebugMode));
+                _rtLogger.SaveSummaryToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID, "S", ConsoleBox.SuccessBox($"{DateTime.Now:hh:mm:ss tt}: Response sent and Time taken {elapsedSeconds} seconds", false, "Success", 100, RTConfig.Instance.DebugMode));
                 // The log lines above are collected and written out here. BulkWrite must stay last
                 // so that the timing entries are included in the flush.
                 _rtLogger.BulkWrite();

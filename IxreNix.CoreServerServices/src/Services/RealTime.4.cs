@@ -26,10 +26,10 @@ namespace IxreNix.CoreServerServices.Services
         {
             // Declared outside the try so the finally block can stop it and report elapsed time on
             // both the success path and the failure path.
-            Stopwatch startTime = new Stopwatch();
+            Stopwatch stopwatch = new Stopwatch();
             try
             {
-                startTime.Start();
+                stopwatch.Start();
 
                 // The same start line goes to both the detailed log and the summary log. Each
                 // later step that matters is also written to both, so either log can be read on
@@ -488,9 +488,9 @@ namespace IxreNix.CoreServerServices.Services
             finally
             {
                 // Runs on both success and failure, so every request gets an elapsed-time entry.
-                startTime.Stop();
+                stopwatch.Stop();
                 // TotalSeconds is a fractional double, so half a second is logged as 0.5.
-                var totalProcessTime = startTime.Elapsed.TotalSeconds;
+                var totalProcessTime = stopwatch.Elapsed.TotalSeconds;
 
                 _rtLogger.SaveToRealTimeLog(
                     message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID,

@@ -38,7 +38,7 @@ namespace IxreNix.CoreServerServices.Services
                 string shortPayload = "";
                 COREEnvelopeBatchResultsAckSubmissionResponse cEBatchAck;
 
-                string responsePayloadPath = "";
+                string inboxFile = "";
 
             // The request is logged before the payload is inspected, so a row keyed by PayloadID
             // exists even when the payload turns out to be empty or later processing throws.
@@ -208,11 +208,11 @@ namespace IxreNix.CoreServerServices.Services
                 string errorCode = "";
                 string errorMessage = "";
 
-                // An empty responsePayloadPath is taken to mean nothing was written, and is
+                // An empty inboxFile is taken to mean nothing was written, and is
                 // reported to the sender as an empty payload. A whitespace-only payload reaches
                 // this call too, since the emptiness check above only chooses what to log.
-                WritePayloadToInbox(message.COREEnvelopeBatchResultsAckSubmission.SenderID, message.COREEnvelopeBatchResultsAckSubmission.PayloadID, message.COREEnvelopeBatchResultsAckSubmission.TimeStamp, Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {}), out responsePayloadPath);
-                if (string.IsNullOrWhiteSpace(responsePayloadPath))
+                WritePayloadToInbox(message.COREEnvelopeBatchResultsAckSubmission.SenderID, message.COREEnvelopeBatchResultsAckSubmission.PayloadID, message.COREEnvelopeBatchResultsAckSubmission.TimeStamp, Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {}), out inboxFile);
+                if (string.IsNullOrWhiteSpace(inboxFile))
                 {
                     // Error envelope returned early: no confirmation is logged and no responder is
                     // called for this submission.
@@ -232,7 +232,7 @@ namespace IxreNix.CoreServerServices.Services
                             return new BatchResultsAckSubmitTransactionResponse(cEBatchAck);
                         }
                         
-                _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchResultsAckSubmission.PayloadID, "S", ConsoleBox.InformationBox($"File written to: {responsePayloadPath}", false, "Information", 100, RTConfig.Instance.DebugMode));
+                _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchResultsAckSubmission.PayloadID, "S", ConsoleBox.InformationBox($"File written to: {inboxFile}", false, "Information", 100, RTConfig.Instance.DebugMode));
                 
                 // Only this exact PayloadType gets a receipt confirmation and responder dispatch.
                 // For any other type the envelope is returned with every field unset, after the
@@ -375,13 +375,13 @@ namespace IxreNix.CoreServerServices.Services
                         DBManager dbMan = new DBManager(_dbSettings);
                         // Single quotes in PayloadID are doubled so the value stays inside the SQL
                         // string literal. A null PayloadID queries for an empty ID.
-                        string q = "SELECT * from TRANS_LOG WHERE PayloadID = '" +
+                        string query = "SELECT * from TRANS_LOG WHERE PayloadID = '" +
                                    (message.COREEnvelopeBatchResultsAckSubmission.PayloadID ?? "").Replace("'", "''") + "'";
                         try
                         {
                             // The reader and its connection are both disposed here; the out
                             // connection is owned by this block, not by DBManager.
-                            using (IDataReader rdr = dbMan.GetDataReader(q, CommandType.Text, null, out IDbConnection cn))
+                            using (IDataReader rdr = dbMan.GetDataReader(query, CommandType.Text, null, out IDbConnection cn))
                             using (cn)
                             {
                                 // Only the first matching row is read, so when several TRANS_LOG
@@ -430,10 +430,10 @@ namespace IxreNix.CoreServerServices.Services
                     switch (transactionType)
                     {
                         case "276":
-                            CallIxreNixBatch(RTConfig.Instance.ClaimStatusResponder, responsePayloadPath, message.COREEnvelopeBatchResultsAckSubmission.PayloadID, "999");
+                            CallIxreNixBatch(RTConfig.Instance.ClaimStatusResponder, inboxFile, message.COREEnvelopeBatchResultsAckSubmission.PayloadID, "999");
                             break;
                         case "270":
-                            CallIxreNixBatch(RTConfig.Instance.EligibilityResponder, responsePayloadPath, message.COREEnvelopeBatchResultsAckSubmission.PayloadID, "999");
+                            CallIxreNixBatch(RTConfig.Instance.EligibilityResponder, inboxFile, message.COREEnvelopeBatchResultsAckSubmission.PayloadID, "999");
                             break;
                     }
                 }
