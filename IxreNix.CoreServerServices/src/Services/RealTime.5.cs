@@ -162,7 +162,7 @@ namespace IxreNix.CoreServerServices.Services
                 _rtLogger.SaveSummaryToRealTimeLog(message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID, "S",
                 ConsoleTextBox.ErrorBox($"Batch ack retrieval returned error message: {exception.Message}", debugMode: Common.Models.RTConfig.Instance.DebugMode));
                 // Only the failure path writes to the transaction log here; statusCode 1 with
-                // exceptionSource "SERVER" marks the server-side error, and the timing fields are
+                // errorCode "SERVER" marks the server-side error, and the timing fields are
                 // left null because they are not known at this point.
                 SaveToTransLog(tranType: string.Empty, realtimepayloadID:
                                        message.COREEnvelopeBatchSubmissionAckRetrievalRequest.PayloadID,
@@ -176,7 +176,7 @@ namespace IxreNix.CoreServerServices.Services
                                        responseDuration: null,
                                        applicationServer: null, payloadSize: null,
                                        statusCode: 1,
-                                       exceptionSource: "SERVER", exceptionMessage: exception.Message);
+                                       errorCode: "SERVER", errorMessage: exception.Message);
                 _logger.Error(exception);
                 // Records machine load next to the error to help tell resource exhaustion apart
                 // from a data fault.

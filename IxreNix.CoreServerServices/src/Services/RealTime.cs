@@ -58,7 +58,7 @@ namespace IxreNix.CoreServerServices.Services
         private void SaveToTransLog(string tranType, string realtimepayloadID, string tradingPartnerId, string tranStatus, string payloadType,
             DateTime? requestTime, TimeSpan? requestDuration, string responsePayloadType, string responsePayloadId,
             long? responseTime, DateTime? responseDuration, TimeSpan? applicationServer, long? payloadSize,
-            string responseFile = null, string acknowledgementFile = null, int? statusCode = null, string exceptionSource = null, string exceptionMessage = null)
+            string responseFile = null, string acknowledgementFile = null, int? statusCode = null, string errorCode = null, string errorMessage = null)
         {
             try
             {
@@ -79,8 +79,8 @@ namespace IxreNix.CoreServerServices.Services
                     ("ResponseFile", responseFile, DbType.String),
                     ("AcknowledgementFile", acknowledgementFile, DbType.String),
                     ("StatusCode", statusCode, DbType.Int32),
-                    ("ErrorCode", exceptionSource, DbType.String),
-                    ("ErrorMessage", exceptionMessage, DbType.String)
+                    ("ErrorCode", errorCode, DbType.String),
+                    ("ErrorMessage", errorMessage, DbType.String)
                 };
                 // DBManager copies each parameter into the command it runs, so one pair of key
                 // parameters serves all three queries.
