@@ -407,8 +407,8 @@ namespace ZalmeTor.CoreServerHosts
 					}
 					#endregion "MIME"
 
-					var webHttpBehavior = new ServiceMetadataBehavior { HttpGetEnabled = true };
-					host.Description.Behaviors.Add(webHttpBehavior);
+					var serviceMetadataBehavior = new ServiceMetadataBehavior { HttpGetEnabled = true };
+					host.Description.Behaviors.Add(serviceMetadataBehavior);
 
 					ServiceCredentials serviceCredentials = new ServiceCredentials();
 					serviceCredentials.UserNameAuthentication.UserNamePasswordValidationMode = UserNamePasswordValidationMode.Custom;
