@@ -254,7 +254,7 @@ namespace ZalmeTor.CoreServerHosts
 						mTLSHost.AddServiceEndpoint(typeof(IMTOM), mSoapBinding, RTConfig.Instance.BatchSoapExt);
 
 						#region "MIME"
-						WebHttpBinding cBinding = new WebHttpBinding
+						WebHttpBinding mimeBinding = new WebHttpBinding
 						{
 							MaxBufferSize = Int32.MaxValue,
 							MaxReceivedMessageSize = 2147483647L,
@@ -268,16 +268,16 @@ namespace ZalmeTor.CoreServerHosts
 								MaxDepth = 32
 							}
 						};
-						cBinding.Security.Mode = WebHttpSecurityMode.Transport;
-						cBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
+						mimeBinding.Security.Mode = WebHttpSecurityMode.Transport;
+						mimeBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
 						if (RTConfig.Instance.RtMimeExt == RTConfig.Instance.BatchMimeExt)
 						{
-							mTLSHost.AddServiceEndpoint(typeof(IMIME), cBinding, RTConfig.Instance.RtMimeExt).Behaviors.Add(new WebHttpBehavior());
+							mTLSHost.AddServiceEndpoint(typeof(IMIME), mimeBinding, RTConfig.Instance.RtMimeExt).Behaviors.Add(new WebHttpBehavior());
 						}
 						else
 						{
-							mTLSHost.AddServiceEndpoint(typeof(IMIME), cBinding, RTConfig.Instance.RtMimeExt).Behaviors.Add(new WebHttpBehavior());
-							mTLSHost.AddServiceEndpoint(typeof(IMIME), cBinding, RTConfig.Instance.BatchMimeExt).Behaviors.Add(new WebHttpBehavior());
+							mTLSHost.AddServiceEndpoint(typeof(IMIME), mimeBinding, RTConfig.Instance.RtMimeExt).Behaviors.Add(new WebHttpBehavior());
+							mTLSHost.AddServiceEndpoint(typeof(IMIME), mimeBinding, RTConfig.Instance.BatchMimeExt).Behaviors.Add(new WebHttpBehavior());
 						}
 						#endregion
 						mTLSHost.Open();
@@ -381,7 +381,7 @@ namespace ZalmeTor.CoreServerHosts
 					#endregion "SOAP"
 
 					#region "MIME"
-					WebHttpBinding cBinding = new WebHttpBinding
+					WebHttpBinding mimeBinding = new WebHttpBinding
 					{
 						MaxBufferSize = Int32.MaxValue,
 						MaxReceivedMessageSize = 2147483647L,
@@ -395,15 +395,15 @@ namespace ZalmeTor.CoreServerHosts
 						MaxNameTableCharCount = Int32.MaxValue,
 						MaxDepth = 32
 					};
-					cBinding.ReaderQuotas = xmlRead;
+					mimeBinding.ReaderQuotas = xmlRead;
 					if (RTConfig.Instance.RtMimeExt == RTConfig.Instance.BatchMimeExt)
 					{
-						host.AddServiceEndpoint(typeof(IMIME), cBinding, RTConfig.Instance.RtMimeExt).Behaviors.Add(new WebHttpBehavior());
+						host.AddServiceEndpoint(typeof(IMIME), mimeBinding, RTConfig.Instance.RtMimeExt).Behaviors.Add(new WebHttpBehavior());
 					}
 					else
 					{
-						host.AddServiceEndpoint(typeof(IMIME), cBinding, RTConfig.Instance.RtMimeExt).Behaviors.Add(new WebHttpBehavior());
-						host.AddServiceEndpoint(typeof(IMIME), cBinding, RTConfig.Instance.BatchMimeExt).Behaviors.Add(new WebHttpBehavior());
+						host.AddServiceEndpoint(typeof(IMIME), mimeBinding, RTConfig.Instance.RtMimeExt).Behaviors.Add(new WebHttpBehavior());
+						host.AddServiceEndpoint(typeof(IMIME), mimeBinding, RTConfig.Instance.BatchMimeExt).Behaviors.Add(new WebHttpBehavior());
 					}
 					#endregion "MIME"
 
