@@ -32,14 +32,14 @@ namespace ZalmeTor.CoreServerHosts
             bool wasRunning = false;
             try
             {
-                var x = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == svcName);
-                if (x != null)
+                var controller = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == svcName);
+                if (controller != null)
                 {
-                    if (x.Status == ServiceControllerStatus.Running)
+                    if (controller.Status == ServiceControllerStatus.Running)
                     {
                         wasRunning = true;
-                        x.Stop();
-                        x.WaitForStatus(ServiceControllerStatus.Stopped);
+                        controller.Stop();
+                        controller.WaitForStatus(ServiceControllerStatus.Stopped);
                     }
 
                     ServiceInstaller ssi = new ServiceInstaller();
@@ -60,10 +60,10 @@ namespace ZalmeTor.CoreServerHosts
             {
                 if (wasRunning)
                 {
-                    var x = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == svcName);
-                    if (x != null && x.Status == ServiceControllerStatus.Stopped)
+                    var controller = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == svcName);
+                    if (controller != null && controller.Status == ServiceControllerStatus.Stopped)
                     {
-                        x.Start();
+                        controller.Start();
                     }
                 }
             }
@@ -78,9 +78,9 @@ namespace ZalmeTor.CoreServerHosts
             //don't stop the service, let it die naturally
             try
             {
-                var x = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == svcName);
+                var controller = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == svcName);
                 //service is already uninstalled
-                if (x == null)
+                if (controller == null)
                 {
                     return;
                 }
