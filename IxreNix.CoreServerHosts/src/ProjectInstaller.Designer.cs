@@ -43,8 +43,8 @@ namespace ZalmeTor.CoreServerHosts
                     }
 
                     ServiceInstaller ssi = new ServiceInstaller();
-                    System.Configuration.Install.InstallContext Context = new System.Configuration.Install.InstallContext();
-                    ssi.Context = Context;
+                    System.Configuration.Install.InstallContext installContext = new System.Configuration.Install.InstallContext();
+                    ssi.Context = installContext;
                     ssi.ServiceName = svcName;
                     ssi.Uninstall(null);
                 }
