@@ -150,7 +150,7 @@ namespace ZalmeTor.CoreServerHosts
 						wsSoapSecureBinding.Elements.Add(soap12);
 
 						//Transport HTTPS
-						HttpsTransportBindingElement httpsTransport = new HttpsTransportBindingElement { MaxBufferSize = Int32.MaxValue, MaxReceivedMessageSize = 2147483647L };
+						HttpsTransportBindingElement httpsTransport = new HttpsTransportBindingElement { MaxBufferSize = Int32.MaxValue, MaxReceivedMessageSize = Int32.MaxValue };
 						wsSoapSecureBinding.Elements.Add(httpsTransport);
 
 						//MTOM Secured SOAP
@@ -183,7 +183,7 @@ namespace ZalmeTor.CoreServerHosts
 						WebHttpBinding wcfWebHttpBinding = new WebHttpBinding
 						{
 							MaxBufferSize = Int32.MaxValue,
-							MaxReceivedMessageSize = 2147483647L,
+							MaxReceivedMessageSize = Int32.MaxValue,
 							TransferMode = TransferMode.Streamed
 						};
 						XmlDictionaryReaderQuotas xmlRead = new XmlDictionaryReaderQuotas()
@@ -221,8 +221,8 @@ namespace ZalmeTor.CoreServerHosts
 					{
 						WSHttpBinding mSoapBinding = new WSHttpBinding
 						{ //wsSoapMTLSBinding
-							MaxBufferPoolSize = 2147483647L,
-							MaxReceivedMessageSize = 2147483647L,
+							MaxBufferPoolSize = Int32.MaxValue,
+							MaxReceivedMessageSize = Int32.MaxValue,
 							ReaderQuotas = new XmlDictionaryReaderQuotas
 							{
 								MaxStringContentLength = Int32.MaxValue,
@@ -257,7 +257,7 @@ namespace ZalmeTor.CoreServerHosts
 						WebHttpBinding mimeBinding = new WebHttpBinding
 						{
 							MaxBufferSize = Int32.MaxValue,
-							MaxReceivedMessageSize = 2147483647L,
+							MaxReceivedMessageSize = Int32.MaxValue,
 							TransferMode = TransferMode.Streamed,
 							ReaderQuotas = new XmlDictionaryReaderQuotas
 							{
@@ -361,7 +361,7 @@ namespace ZalmeTor.CoreServerHosts
 					wsSoapBinding.Elements.Add(new HttpTransportBindingElement
 					{
 						MaxBufferSize = Int32.MaxValue,
-						MaxReceivedMessageSize = 2147483647L
+						MaxReceivedMessageSize = Int32.MaxValue
 					});
 
 					var mSoapSecurityUsernamePasswordNoTimestamp = SecurityBindingElement.CreateUserNameOverTransportBindingElement();
@@ -372,7 +372,7 @@ namespace ZalmeTor.CoreServerHosts
 					mtomSoapBinding.Elements.Add(new HttpTransportBindingElement
 					{
 						MaxBufferSize = Int32.MaxValue,
-						MaxReceivedMessageSize = 2147483647L
+						MaxReceivedMessageSize = Int32.MaxValue
 					});
 
 					host.Description.Namespace = "http://www.caqh.org/SOAP/WSDL/CORERule2.2.0.xsd";
@@ -384,7 +384,7 @@ namespace ZalmeTor.CoreServerHosts
 					WebHttpBinding mimeBinding = new WebHttpBinding
 					{
 						MaxBufferSize = Int32.MaxValue,
-						MaxReceivedMessageSize = 2147483647L,
+						MaxReceivedMessageSize = Int32.MaxValue,
 						TransferMode = TransferMode.Streamed
 					};
 					var xmlRead = new XmlDictionaryReaderQuotas()
