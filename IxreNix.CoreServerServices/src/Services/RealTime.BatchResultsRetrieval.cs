@@ -152,7 +152,7 @@ namespace IxreNix.CoreServerServices.Services
                 ));
 
                 // Framing the Response Envelope
-                COREEnvelopeBatchResultsRetrievalResponse resposneMessage = new COREEnvelopeBatchResultsRetrievalResponse();
+                COREEnvelopeBatchResultsRetrievalResponse responseMessage = new COREEnvelopeBatchResultsRetrievalResponse();
                 // Starts empty so the envelope and the log lines below always have a string to
                 // work with.
                 string payLoad = "";
@@ -210,52 +210,52 @@ namespace IxreNix.CoreServerServices.Services
                 switch(message.COREEnvelopeBatchResultsRetrievalRequest.PayloadType)
                 {
                     case "X12_005010_Request_Batch_Results_271":
-                        resposneMessage.PayloadType = "X12_271_Response_005010X279A1";
+                        responseMessage.PayloadType = "X12_271_Response_005010X279A1";
                         break;
                     case "X12_005010_Request_Batch_Results_277":
-                        resposneMessage.PayloadType = "X12_277_Response_005010X212";
+                        responseMessage.PayloadType = "X12_277_Response_005010X212";
                         break;
                     case "X12_278_Request_Batch_Results_005010X217E1":
-                        resposneMessage.PayloadType = "X12_278_Response_005010X217E1";
+                        responseMessage.PayloadType = "X12_278_Response_005010X217E1";
                         break;
                     case "X12_278_Request_005010X215E1":
-                        resposneMessage.PayloadType = "X12_278_Request_005010X215E1";
+                        responseMessage.PayloadType = "X12_278_Request_005010X215E1";
                         break;
                     case "X12_278_005010X216E1_2":
-                        resposneMessage.PayloadType = "X12_278_005010X216E1_2";
+                        responseMessage.PayloadType = "X12_278_005010X216E1_2";
                         break;
                     case "X12_835_Request_005010X221A1":
-		                resposneMessage.PayloadType = "X12_835_Response_005010X221A1";
+		                responseMessage.PayloadType = "X12_835_Response_005010X221A1";
 		                break;
                     default:
-                        resposneMessage.PayloadType = "Unknown";
+                        responseMessage.PayloadType = "Unknown";
                         break;
                 }
 
                 // Always "Batch", whatever ProcessingMode the request carried.
-                resposneMessage.ProcessingMode = "Batch";
-                resposneMessage.PayloadID = message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID;
+                responseMessage.ProcessingMode = "Batch";
+                responseMessage.PayloadID = message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID;
                 // The length in bytes of the UTF-8 Payload below. For example, "é" is one
                 // character but 2 bytes.
-                resposneMessage.PayloadLength = System.Text.Encoding.UTF8.GetByteCount(payLoad);
+                responseMessage.PayloadLength = System.Text.Encoding.UTF8.GetByteCount(payLoad);
                 // The "s" format gives local time as yyyy-MM-ddTHH:mm:ss, with no offset and no
                 // fractional seconds.
-                resposneMessage.TimeStamp = System.DateTime.Now.ToString("s");
-                resposneMessage.SenderID = RTConfig.Instance.SenderID;
+                responseMessage.TimeStamp = System.DateTime.Now.ToString("s");
+                responseMessage.SenderID = RTConfig.Instance.SenderID;
                 // The requester's SenderID becomes the receiver, so the reply is addressed back to
                 // whoever asked.
-                resposneMessage.ReceiverID = message.COREEnvelopeBatchResultsRetrievalRequest.SenderID;
+                responseMessage.ReceiverID = message.COREEnvelopeBatchResultsRetrievalRequest.SenderID;
                 // The "2.2.0" here must stay the same as the CORERuleV value written in the
                 // response log below.
-                resposneMessage.CORERuleVersion = "2.2.0";
+                responseMessage.CORERuleVersion = "2.2.0";
                 // The checksum is taken over the string, while Payload holds UTF-8 bytes.
                 // GetHashString is called again with the same string for the log, so the logged
                 // checksum matches the one sent.
-                resposneMessage.CheckSum = GetHashString(payLoad);
-                resposneMessage.Payload = System.Text.Encoding.UTF8.GetBytes(payLoad);
+                responseMessage.CheckSum = GetHashString(payLoad);
+                responseMessage.Payload = System.Text.Encoding.UTF8.GetBytes(payLoad);
                 // These are passed through unchanged from FetchResult, including null.
-                resposneMessage.ErrorCode = ErrorCode;
-                resposneMessage.ErrorMessage = ErrorMessage;
+                responseMessage.ErrorCode = ErrorCode;
+                responseMessage.ErrorMessage = ErrorMessage;
 
                 string shortPayload;
 
@@ -324,7 +324,7 @@ namespace IxreNix.CoreServerServices.Services
                                 },
                                 Definition = new BoxItem()
                                 {
-                                    Text = resposneMessage.PayloadLength.ToString(),
+                                    Text = responseMessage.PayloadLength.ToString(),
                                     Color = ConsoleColor.Cyan
                                 }
                             },
@@ -449,7 +449,7 @@ namespace IxreNix.CoreServerServices.Services
 
                 // The envelope is returned even when the payload is empty. In that case
                 // PayloadLength is 0 and the error fields hold what FetchResult reported.
-                return new BatchResultsRetrievalTransactionResponse(resposneMessage);
+                return new BatchResultsRetrievalTransactionResponse(responseMessage);
             }
             catch (Exception e)
             {
