@@ -1,6 +1,3 @@
-using IxreNix.Logger.ConsoleLog;
-using IxreNix.Logger.Interfaces;
-
 namespace IxreNix.Logger.ConsoleLog
 {
     /// <summary>
