@@ -324,30 +324,30 @@ namespace IxreNix.BLL.Services
             tradingPartnerMetadata.Folders.ProcessedFolder = GetValue(row, "Processed");
 
             // Options
-            tradingPartnerMetadata.Options.Send997 = GetValue(row, "Send997").Trim() == "1" ? true : false;
+            tradingPartnerMetadata.Options.Send997 = GetValue(row, "Send997").Trim() == "1";
             tradingPartnerMetadata.Folders.EncryptFolder = GetValue(row, "EncryptFolder");
 
             // Encryption Information
             tradingPartnerMetadata.Encryption.Certificate = GetValue(row, "CertificateID");
             tradingPartnerMetadata.Encryption.PGPorEncryption = GetValue(row, "Algorithm");
-            tradingPartnerMetadata.Options.SendResults = GetValue(row, "SendResults").Trim() == "1" ? true : false;
-            tradingPartnerMetadata.Options.NotifyReceive = GetValue(row, "NotifyReceive").Trim() == "1" ? true : false;
-            tradingPartnerMetadata.Options.NotifySend = GetValue(row, "NotifySend").Trim() == "1" ? true : false;
-            tradingPartnerMetadata.Options.Create277U = GetValue(row, "Create277U").Trim() == "1" ? true : false;
+            tradingPartnerMetadata.Options.SendResults = GetValue(row, "SendResults").Trim() == "1";
+            tradingPartnerMetadata.Options.NotifyReceive = GetValue(row, "NotifyReceive").Trim() == "1";
+            tradingPartnerMetadata.Options.NotifySend = GetValue(row, "NotifySend").Trim() == "1";
+            tradingPartnerMetadata.Options.Create277U = GetValue(row, "Create277U").Trim() == "1";
             // These flags use "Y" (case-insensitive) rather than "1"; a column holding "1" would
             // read as false.
-            tradingPartnerMetadata.Options.CopyST02IntoBGN = GetValue(row, "CopyST02intoBGN").Trim().ToUpper() == "Y" ? true : false;
-            tradingPartnerMetadata.Options.ReceiveDateInBHT04 = GetValue(row, "ReceiveDateInBHT").Trim().ToUpper() == "Y" ? true : false;
-            tradingPartnerMetadata.Options.ZipPayload = GetValue(row, "ZipPayload").Trim().ToUpper() == "Y" ? true : false;
+            tradingPartnerMetadata.Options.CopyST02IntoBGN = GetValue(row, "CopyST02intoBGN").Trim().ToUpper() == "Y";
+            tradingPartnerMetadata.Options.ReceiveDateInBHT04 = GetValue(row, "ReceiveDateInBHT").Trim().ToUpper() == "Y";
+            tradingPartnerMetadata.Options.ZipPayload = GetValue(row, "ZipPayload").Trim().ToUpper() == "Y";
             tradingPartnerMetadata.Status = GetValue(row, "Status");
             tradingPartnerMetadata.Type = GetValue(row, "Type");
             tradingPartnerMetadata.EdiIdentification.Version4010or5010 = GetValue(row, "Version");
             tradingPartnerMetadata.RemoteFTP.Port = GetValue(row, "FTPPort");
             tradingPartnerMetadata.EdiIdentification.AssignedID = GetValue(row, "AssignedID");
             tradingPartnerMetadata.Folders.FilenamingScheme = GetValue(row, "FilenamingScheme");
-            tradingPartnerMetadata.Options.RejectBadFiles = GetValue(row, "RejectBadFiles").Trim().ToUpper() == "Y" ? true : false;
-            tradingPartnerMetadata.Options.SeparateClaims = GetValue(row, "SeparateClaims").Trim().ToUpper() == "Y" ? true : false;
-            tradingPartnerMetadata.Options.AddCRLFAfterST = GetValue(row, "AddCRLFAfterST").Trim().ToUpper() == "Y" ? true : false;
+            tradingPartnerMetadata.Options.RejectBadFiles = GetValue(row, "RejectBadFiles").Trim().ToUpper() == "Y";
+            tradingPartnerMetadata.Options.SeparateClaims = GetValue(row, "SeparateClaims").Trim().ToUpper() == "Y";
+            tradingPartnerMetadata.Options.AddCRLFAfterST = GetValue(row, "AddCRLFAfterST").Trim().ToUpper() == "Y";
 
             // Core connections
             tradingPartnerMetadata.Core.Username = GetValue(row, "CoreUser");
@@ -379,7 +379,7 @@ namespace IxreNix.BLL.Services
             tradingPartnerMetadata.RemoteFTP.OutboxFolder = GetValue(row, "FtpOutboxFolders");
 
             // Claims Per Tr Set and Files
-            bool limitClaimsPerInterchange = GetValue(row, "LimitClaimsPerInterchange").Trim().ToUpper() == "Y" ? true : false;
+            bool limitClaimsPerInterchange = GetValue(row, "LimitClaimsPerInterchange").Trim().ToUpper() == "Y";
             // The limit flag and count are copied only when the count parses as an integer;
             // otherwise both keep their defaults of false and 0. Setting the local flag false
             // afterwards changes nothing else.
@@ -393,7 +393,7 @@ namespace IxreNix.BLL.Services
                 limitClaimsPerInterchange = false;
             }
 
-            bool limitClaimsPerTransactionSet = GetValue(row, "LimitClaimsPerTransactionSet").Trim().ToUpper() == "Y" ? true : false;
+            bool limitClaimsPerTransactionSet = GetValue(row, "LimitClaimsPerTransactionSet").Trim().ToUpper() == "Y";
             if (int.TryParse(GetValue(row, "ClaimsPerTransactionSet").Trim(), out int claimsPerTransactionSet))
             {
                 tradingPartnerMetadata.ClaimsLimitationOption.LimitClaimsPerTransactionSet = limitClaimsPerTransactionSet;
