@@ -84,7 +84,7 @@ namespace IxreNix.Common.Models
                         XmlNode root = doc.DocumentElement;
 
                         this.SenderID = root.SelectSingleNode("ReceiverID")?.InnerText;
-                        this.DebugMode = root.SelectSingleNode("Mode")?.InnerText == "true" ? true : false;
+                        this.DebugMode = root.SelectSingleNode("Mode")?.InnerText == "true";
                         this.BaseAddress = root.SelectSingleNode("Address")?.InnerText;
                         this.Port = root.SelectSingleNode("Port")?.InnerText;
                         this.MTLSPort = root.SelectSingleNode("MTLSPort")?.InnerText;
@@ -93,13 +93,13 @@ namespace IxreNix.Common.Models
                         this.RtSoapExt = root.SelectSingleNode("BaseAddressExtensions/RTSOAP")?.InnerText;
                         this.BatchSoapExt = root.SelectSingleNode("BaseAddressExtensions/BatchSOAP")?.InnerText;
 
-                        this.AllowUnsecured = root.SelectSingleNode("AllowUnsecured")?.InnerText == "true" ? true : false;
+                        this.AllowUnsecured = root.SelectSingleNode("AllowUnsecured")?.InnerText == "true";
                         this.TestPort = root.SelectSingleNode("TestPort")?.InnerText;
                         this.Inbox = root.SelectSingleNode("Inbox")?.InnerText;
                         this.Processed = root.SelectSingleNode("Processed")?.InnerText;
                         this.Outbox = root.SelectSingleNode("Outbox")?.InnerText;
-                        this.NeverCheckForUpdate = root.SelectSingleNode("NeverCheckForUpdate")?.InnerText == "true" ? true : false;
-                        this.ShowPayLoad = root.SelectSingleNode("ShowPayload")?.InnerText == "true" ? true : false;
+                        this.NeverCheckForUpdate = root.SelectSingleNode("NeverCheckForUpdate")?.InnerText == "true";
+                        this.ShowPayLoad = root.SelectSingleNode("ShowPayload")?.InnerText == "true";
 
                         this.DatabaseType = root.SelectSingleNode("ConnectionData/DatabaseType")?.InnerText;
                         this.DSN = root.SelectSingleNode("ConnectionData/DSN")?.InnerText;
@@ -108,7 +108,7 @@ namespace IxreNix.Common.Models
                         this.Password = root.SelectSingleNode("ConnectionData/Password")?.InnerText;
                         this.IntegratedSecurity = root.SelectSingleNode("ConnectionData/IntegratedSecurity")?.InnerText;
                         this.Tested = root.SelectSingleNode("ConnectionData/Tested")?.InnerText;
-                        this.Direct = root.SelectSingleNode("ConnectionData/Direct")?.InnerText == "true" ? true : false;
+                        this.Direct = root.SelectSingleNode("ConnectionData/Direct")?.InnerText == "true";
                         this.PortOracle = root.SelectSingleNode("ConnectionData/PortOracle")?.InnerText;
 
                         this.EligibilityResponder = root.SelectSingleNode("ApplicationInfo/HIPAAEligibilityResponder")?.InnerText;
