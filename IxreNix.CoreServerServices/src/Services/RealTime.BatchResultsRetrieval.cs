@@ -257,7 +257,7 @@ namespace IxreNix.CoreServerServices.Services
                 responseMessage.ErrorCode = ErrorCode;
                 responseMessage.ErrorMessage = ErrorMessage;
 
-                string shortPayload;
+                string payloadPreview;
 
                 // Builds the short preview used in the log. If the payload is null, empty or
                 // whitespace, the preview is a fixed notice. If it is under 48 characters, the
@@ -266,18 +266,18 @@ namespace IxreNix.CoreServerServices.Services
                 // followed by "...".
                 if (string.IsNullOrWhiteSpace(payLoad))
                 {
-                    shortPayload = "There is no payload.";
+                    payloadPreview = "There is no payload.";
                 }
                 else
                 if (payLoad.Length < 48)
                 {
-                    shortPayload = payLoad;
+                    payloadPreview = payLoad;
                 }
                 else
                 {
                     // When ShowPayLoad is on, the whole payload is logged separately below instead
                     // of being cut to a prefix.
-                    shortPayload = RTConfig.Instance.ShowPayLoad
+                    payloadPreview = RTConfig.Instance.ShowPayLoad
                         ? "See payload below..."
                         : new string(payLoad.RemoveWhitespace().Take(48).ToArray()) + "...";
                 }
@@ -420,7 +420,7 @@ namespace IxreNix.CoreServerServices.Services
                                 },
                                 Definition = new BoxItem()
                                 {
-                                    Text = shortPayload,
+                                    Text = payloadPreview,
                                     Color = ConsoleColor.Yellow
                                 }
                             },
@@ -437,7 +437,7 @@ namespace IxreNix.CoreServerServices.Services
                 // changes, the other must change with it, or the full payload will no longer be
                 // logged. The full payload is written with largestWindowWidth rather than the
                 // width of 100 used elsewhere.
-                if (shortPayload == "See payload below...")
+                if (payloadPreview == "See payload below...")
                 {
                     // WE NEED TO SAVE PAYLOAD TO REALTIME LOG
                     _rtLogger.SaveToRealTimeLog(

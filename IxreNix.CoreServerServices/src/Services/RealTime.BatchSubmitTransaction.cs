@@ -31,7 +31,7 @@ namespace IxreNix.CoreServerServices.Services
 
             try
             {
-                string shortPayload;
+                string payloadPreview;
 
                 sw.Start();
 
@@ -60,9 +60,9 @@ namespace IxreNix.CoreServerServices.Services
                 // A null Payload is replaced by an empty array, so it decodes to an empty string
                 // and gets the same summary text as a whitespace-only payload.
                 if (string.IsNullOrWhiteSpace(System.Text.Encoding.UTF8.GetString(message.COREEnvelopeBatchSubmission.Payload ?? new byte[] { })))
-                    shortPayload = "There is no payload.";
+                    payloadPreview = "There is no payload.";
                 else if (System.Text.Encoding.UTF8.GetString(message.COREEnvelopeBatchSubmission.Payload ?? new byte[] { }).Length < 48)
-                    shortPayload = System.Text.Encoding.UTF8.GetString(message.COREEnvelopeBatchSubmission.Payload ?? new byte[] { });
+                    payloadPreview = System.Text.Encoding.UTF8.GetString(message.COREEnvelopeBatchSubmission.Payload ?? new byte[] { });
                 else
                 {
                     // Whitespace is removed before truncating, so the 48 characters shown are 48
@@ -72,7 +72,7 @@ namespace IxreNix.CoreServerServices.Services
                     // When ShowPayLoad is on, the summary becomes a marker string and the full
                     // payload is logged separately below. Any change to this text must also be
                     // made in the comparison further down.
-                    shortPayload = RTConfig.Instance.ShowPayLoad ? "See payload below..." :
+                    payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." :
                         compactPayload.Substring(0, Math.Min(48, compactPayload.Length)) + "...";
                 }
                 
@@ -134,7 +134,7 @@ namespace IxreNix.CoreServerServices.Services
                     new IxreNix.Logger.ConsoleLog.BoxDefinition () {
                         Word = new BoxItem() {Text = "Payload" },
                         Definition =  new BoxItem() {  
-                    Text = shortPayload, Color =
+                    Text = payloadPreview, Color =
                     System.ConsoleColor.Yellow }
  
                     }
@@ -143,7 +143,7 @@ namespace IxreNix.CoreServerServices.Services
                 // This must match the marker text set above exactly. The full payload is decoded
                 // again here rather than reusing compactPayload, so it keeps its original
                 // whitespace.
-                if(shortPayload == "See payload below...")
+                if(payloadPreview == "See payload below...")
                 {
                     _rtLogger.SaveToRealTimeLog(
                         message.COREEnvelopeBatchSubmission.PayloadID

@@ -35,7 +35,7 @@ namespace IxreNix.CoreServerServices.Services
             // envelope.
             try
             {
-                string shortPayload = "";
+                string payloadPreview = "";
                 COREEnvelopeBatchResultsAckSubmissionResponse cEBatchAck;
 
                 string inboxFile = "";
@@ -59,15 +59,15 @@ namespace IxreNix.CoreServerServices.Services
             // A null payload is treated as an empty byte array throughout, so every check below
             // decodes to an empty string instead of throwing.
             if (string.IsNullOrWhiteSpace(Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {})))
-                shortPayload = "There is no payload.";
+                payloadPreview = "There is no payload.";
             else if (Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {}).Length < 48)
-                shortPayload = Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {});
+                payloadPreview = Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {});
             else
             {
-                // When ShowPayLoad is set, shortPayload becomes a marker string that triggers the
+                // When ShowPayLoad is set, payloadPreview becomes a marker string that triggers the
                 // full-payload warning box further down; otherwise only the first 48
                 // non-whitespace characters are logged, followed by "...".
-                shortPayload = RTConfig.Instance.ShowPayLoad ? "See payload below..." : $"{new string(Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {}).RemoveWhitespace().Take(48).ToArray())}...";
+                payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." : $"{new string(Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {}).RemoveWhitespace().Take(48).ToArray())}...";
             }
                 // The request summary is written to the real-time log buffer here; nothing reaches
                 // the output until BulkWrite runs in the finally block.
@@ -190,14 +190,14 @@ namespace IxreNix.CoreServerServices.Services
                         },
                         Definition = new BoxItem
                         {
-                            Text = shortPayload,
+                            Text = payloadPreview,
                             Color = ConsoleColor.Yellow
                         }
                     }
                 }));
                 // This compares against the exact marker text set above, so the two strings must
                 // stay identical or the full payload is never logged.
-                if (shortPayload == "See payload below...")
+                if (payloadPreview == "See payload below...")
                 {
                     _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchResultsAckSubmission.PayloadID, "S", ConsoleBox.WarningBox(Encoding.UTF8.GetString(message.COREEnvelopeBatchResultsAckSubmission.Payload ?? new byte[] {}), false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                 }

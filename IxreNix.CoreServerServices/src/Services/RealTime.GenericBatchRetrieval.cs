@@ -207,22 +207,22 @@ namespace IxreNix.CoreServerServices.Services
                 response.ErrorMessage = errorMessage;
 
                 // This text is only for the log box; the envelope always carries the full payload.
-                string shortPayload;
+                string payloadPreview;
 
                 if (String.IsNullOrWhiteSpace(strPayload))
                 {
-                    shortPayload = "There is no payload.";
+                    payloadPreview = "There is no payload.";
                 }
                 else if (strPayload.Length < 48)
                 {
-                    shortPayload = strPayload;
+                    payloadPreview = strPayload;
                 }
                 else
                 {
                     // When ShowPayLoad is on, a placeholder goes in the list and the full payload
                     // is written in its own box below. Otherwise the payload is logged as its
                     // first 48 characters, with whitespace removed, plus "...".
-                    shortPayload = RTConfig.Instance.ShowPayLoad ? "See payload below..." :   new string(strPayload.RemoveWhitespace().Take(48).ToArray()) + "...";
+                    payloadPreview = RTConfig.Instance.ShowPayLoad ? "See payload below..." :   new string(strPayload.RemoveWhitespace().Take(48).ToArray()) + "...";
                 }
 
                 _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID, "S", ConsoleBox.List("GENERIC RESPONSE", new List<BoxDefinition>()
@@ -238,12 +238,12 @@ namespace IxreNix.CoreServerServices.Services
                     new BoxDefinition() { Word = new BoxItem() { Text = "CheckSum" }, Definition = new BoxItem() {  Text = GetHashString(strPayload), Color = ConsoleColor.Cyan } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "ErrorCode" }, Definition = new BoxItem() {  Text = String.IsNullOrEmpty(errorCode) ? "Success" : errorCode, Color = (String.IsNullOrEmpty(errorCode) || errorCode.ToUpper() == "SUCCESS" ? ConsoleColor.Green : ConsoleColor.Red) } },
                     new BoxDefinition() { Word = new BoxItem() { Text = "ErrorMessage" }, Definition = new BoxItem() {  Text = errorMessage  , Color = (String.IsNullOrEmpty(errorCode) || errorCode.ToUpper() == "SUCCESS" ? ConsoleColor.Green : ConsoleColor.Red) } },
-                    new BoxDefinition() { Word = new BoxItem() { Text = "Payload" }, Definition = new BoxItem() {  Text = shortPayload , Color = ConsoleColor.Yellow } },
+                    new BoxDefinition() { Word = new BoxItem() { Text = "Payload" }, Definition = new BoxItem() {  Text = payloadPreview , Color = ConsoleColor.Yellow } },
                 }, keyColor: ConsoleColor.DarkGray, valueColor: ConsoleColor.White, debugMode: RTConfig.Instance.DebugMode, marginLeft: 2));
 
                 // This comparison must match the placeholder text set above exactly, or the full
                 // payload box is never written.
-                if (shortPayload == "See payload below...")
+                if (payloadPreview == "See payload below...")
                 {
                     _rtLogger.SaveToRealTimeLog(message.COREEnvelopeBatchResultsRetrievalRequest.PayloadID, "S", ConsoleBox.WarningBox(strPayload, statusString: "Warning", borderLineLength: largestWindowWidth, debugMode: RTConfig.Instance.DebugMode));
                 }

@@ -30,7 +30,7 @@ namespace IxreNix.CoreServerServices.Services
         public RealTimeTransactionResponse RealTimeTransaction(RealTimeTransactionRequest message)
         {
             var sw = new Stopwatch();
-            string shortPayLoad;
+            string payloadPreview;
             string requestMessage;
             try
             {
@@ -68,11 +68,11 @@ namespace IxreNix.CoreServerServices.Services
                 {
                     // Logging summary only. The real empty-payload rejection happens later, when
                     // WritePayloadToInbox returns no file name.
-                    shortPayLoad = "There is no payload.";
+                    payloadPreview = "There is no payload.";
                 }
                 else if (message.COREEnvelopeRealTimeRequest.Payload.Length < 48)
                 {
-                    shortPayLoad = message.COREEnvelopeRealTimeRequest.Payload;
+                    payloadPreview = message.COREEnvelopeRealTimeRequest.Payload;
                 }
                 else
                 {
@@ -80,7 +80,7 @@ namespace IxreNix.CoreServerServices.Services
                     // removed before the cut, and at most 48 characters are kept: a 60-character
                     // payload holding 20 spaces shows its 40 others. When ShowPayLoad is on, the
                     // marker text is set instead, and the full payload is logged afterwards.
-                    shortPayLoad = RTConfig.Instance.ShowPayLoad
+                    payloadPreview = RTConfig.Instance.ShowPayLoad
                         ? "See payload below..."
                         : new string(message.COREEnvelopeRealTimeRequest.Payload.RemoveWhitespace().Take(48).ToArray()) + "...";
                 }
@@ -117,7 +117,7 @@ namespace IxreNix.CoreServerServices.Services
                         new BoxDefinition(){ Word = new BoxItem(){Text = "SenderID"}, Definition = new BoxItem(){ Text = message.COREEnvelopeRealTimeRequest.SenderID, Color = ConsoleColor.Cyan } },
                         new BoxDefinition(){ Word = new BoxItem(){Text = "ReceiverID"}, Definition = new BoxItem(){ Text = message.COREEnvelopeRealTimeRequest.ReceiverID, Color = ConsoleColor.Cyan } },
                         new BoxDefinition(){ Word = new BoxItem(){Text = "CORERuleVersion"}, Definition = new BoxItem(){ Text = message.COREEnvelopeRealTimeRequest.CORERuleVersion, Color = ConsoleColor.Cyan } },
-                        new BoxDefinition(){ Word = new BoxItem(){Text = "Payload"}, Definition = new BoxItem(){ Text = shortPayLoad, Color = ConsoleColor.Yellow } },
+                        new BoxDefinition(){ Word = new BoxItem(){Text = "Payload"}, Definition = new BoxItem(){ Text = payloadPreview, Color = ConsoleColor.Yellow } },
                         new BoxDefinition(){ Word = new BoxItem(){Text = "Raw Envelop"}, Definition = new BoxItem(){ Text = requestMessage, Color = ConsoleColor.Red } }
                     }
                     , ConsoleColor.DarkGray, ConsoleColor.White, 2, 2, RTConfig.Instance.DebugMode);
@@ -126,7 +126,7 @@ namespace IxreNix.CoreServerServices.Services
                 // This compares against the exact marker string set above. If that text changes in
                 // one place and not the other, the full-payload warning box silently stops being
                 // written.
-                if (shortPayLoad == "See payload below...")
+                if (payloadPreview == "See payload below...")
                 {
                     _rtLogger.SaveToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID, "S", ConsoleBox.WarningBox(message.COREEnvelopeRealTimeRequest.Payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                 }
@@ -361,18 +361,18 @@ namespace IxreNix.CoreServerServices.Services
                 
                 if (string.IsNullOrWhiteSpace(response.Payload))
                 {
-                    shortPayLoad = "Payload not found.";
+                    payloadPreview = "Payload not found.";
                 }
                 else if (response.Payload.Length < 48)
                 {
-                    shortPayLoad = response.Payload;
+                    payloadPreview = response.Payload;
                 }
                 else
                 {
                     // This uses the same 48-character rule as the request summary. Because the
                     // "... " here ends with a space, only the request and response cases that
                     // match the exact marker string get the full-payload box.
-                    shortPayLoad = RTConfig.Instance.ShowPayLoad
+                    payloadPreview = RTConfig.Instance.ShowPayLoad
                         ? "See payload below..."
                         : new string(response.Payload.RemoveWhitespace().Take(48).ToArray()) + "... ";
                 }
@@ -390,11 +390,11 @@ namespace IxreNix.CoreServerServices.Services
                         new BoxDefinition(){ Word = new BoxItem(){Text = "CORERuleVersion"}, Definition = new BoxItem(){ Text = response.CORERuleVersion, Color = ConsoleColor.Cyan } },
                         new BoxDefinition(){ Word = new BoxItem(){Text = "ErrorCode"}, Definition = new BoxItem(){ Text = errorCode, Color = errorCode == "Success" ? ConsoleColor.Green : ConsoleColor.Red } },
                         new BoxDefinition(){ Word = new BoxItem(){Text = "ErrorMessage"}, Definition = new BoxItem(){ Text = response.ErrorMessage, Color = response.ErrorCode == "Success" ? ConsoleColor.Green : ConsoleColor.Red, MaxContentWidth = 50 } },
-                        new BoxDefinition(){ Word = new BoxItem(){Text = "Payload"}, Definition = new BoxItem(){ Text = shortPayLoad, Color = ConsoleColor.Yellow } }
+                        new BoxDefinition(){ Word = new BoxItem(){Text = "Payload"}, Definition = new BoxItem(){ Text = payloadPreview, Color = ConsoleColor.Yellow } }
                         }
                   , ConsoleColor.DarkGray, ConsoleColor.White, 2, 2, RTConfig.Instance.DebugMode));
 
-                if (shortPayLoad == "See payload below...")
+                if (payloadPreview == "See payload below...")
                 {
                     _rtLogger.SaveToRealTimeLog(message.COREEnvelopeRealTimeRequest.PayloadID, "S", ConsoleBox.WarningBox(response.Payload, false, "Warning", largestWindowWidth, RTConfig.Instance.DebugMode));
                 }
